@@ -1,0 +1,17 @@
+using System.Drawing;
+using System.Windows;
+
+namespace AppFirmaCYLARIA
+{
+    class LeerImagen
+    {
+        /// <summary>
+        /// Returns the default signature image embedded in the project resources.
+        /// </summary>
+        public Image getFirmaDefault()
+        {
+            Image imagen = Properties.Resources.FirmaDigital;
+            return imagen;
+        }
+    }
+}
