@@ -207,7 +207,7 @@ namespace CertUtil
             OcspStatus status = OcspStatus.Desconocido;
             switch (response.Status)
             {
-                case OcspRespGenerator.Successful:
+                case OCSPRespGenerator.Successful:
                     BasicOcspResp or = (BasicOcspResp)response.GetResponseObject();
                     ValidateResponse(or, issuerCert);
                     if (or.Responses.Length == 1)
