@@ -10,8 +10,8 @@ namespace TslUtil
     {
         public RSAPKCS1SHA256SignatureDescription()
         {
-            KeyAlgorithm = typeof(RSA).FullName;
-            DigestAlgorithm = typeof(SHA256Managed).FullName;
+            KeyAlgorithm = typeof(RSA).AssemblyQualifiedName;
+            DigestAlgorithm = "SHA256";
             FormatterAlgorithm = typeof(RSAPKCS1SignatureFormatter).FullName;
             DeformatterAlgorithm = typeof(RSAPKCS1SignatureDeformatter).FullName;
         }

@@ -169,14 +169,14 @@ namespace TslUtil
                                 try
                                 {
                                     string base64 = Base64Decode(tspServDigId.InnerText.Trim());
-                                    tsl.ServiceCert.Import(Encoding.ASCII.GetBytes(base64));
+                                    tsl.ServiceCert = new X509Certificate2(Encoding.ASCII.GetBytes(base64));
                                     tsl.Thumbprint = tsl.ServiceCert.Thumbprint;
                                 }
                                 catch
                                 {
                                     try
                                     {
-                                        tsl.ServiceCert.Import(Encoding.ASCII.GetBytes(tspServDigId.InnerText.Trim()));
+                                        tsl.ServiceCert = new X509Certificate2(Convert.FromBase64String(tspServDigId.InnerText.Trim()));
                                         tsl.Thumbprint = tsl.ServiceCert.Thumbprint;
 
                                     }

@@ -44,7 +44,7 @@ namespace UrlUtil
             // uses the current user's default credentials.
             if (myWebProxy != null)
             {
-                string serverProxy = myWebProxy.GetProxy(request.RequestUri).ToString();
+                string serverProxy = myWebProxy.GetProxy(request.RequestUri)?.ToString();
                 myWebProxy = WebRequest.GetSystemWebProxy();
                 myWebProxy.Credentials = (ICredentials)(NetworkCredential)CredentialCache.DefaultCredentials;
                 request.UseDefaultCredentials = true;
