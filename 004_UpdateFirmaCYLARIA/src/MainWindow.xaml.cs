@@ -26,6 +26,8 @@ namespace UpdateFirmaCYLARIA
     public partial class MainWindow : MetroWindow
     {
         private UpdateFirmaMaster updateFirmaMaster;
+        //descargas iniciadas cuyo fin aun no se atendio, el modo silencioso no se cierra mientras haya alguna.
+        private int descargasPendientes = 0;
 
         public MainWindow()
         {
@@ -106,6 +108,12 @@ namespace UpdateFirmaCYLARIA
          */
         private void iniciarActualizacionModoSilencioso()
         {
+            if (!updateFirmaMaster.optenerRutaDeActualizacion(Environment.GetCommandLineArgs()[1]))
+            {
+                Mensaje("Error al optener la ruta de actualización del argumento", true);
+                esModoSilencioso();
+                return;
+            }
 
             if (!updateFirmaMaster.softwareFirmaEstaInstalado())
             {
@@ -226,7 +234,9 @@ namespace UpdateFirmaCYLARIA
                     {
                         cliente.DownloadProgressChanged += new DownloadProgressChangedEventHandler(progressChanged);
                         cliente.DownloadFileCompleted += funComplete;
+                        cliente.DownloadFileCompleted += descargaAtendida;
                         cliente.DownloadFileAsync(new Uri(url), dest);
+                        descargasPendientes++;
                     }
                 }
 
@@ -347,9 +357,15 @@ namespace UpdateFirmaCYLARIA
         }
 
         private void esModoSilencioso() {
-            if (updateFirmaMaster.actualizacionModoSilencioso) {
+            if (updateFirmaMaster.actualizacionModoSilencioso && descargasPendientes == 0) {
                 salirSistema();
             }
+        }
+
+        private void descargaAtendida(object sender, AsyncCompletedEventArgs e)
+        {
+            descargasPendientes--;
+            esModoSilencioso();
         }
 
         private void inicioActualizacion() {
@@ -484,6 +500,7 @@ namespace UpdateFirmaCYLARIA
                         if (updateFirmaMaster.reemplazarArchivoCofiguracion())
                         {
                             Mensaje("La actualización del archivo de configuración fue correcta.");
+                            updateFirmaMaster.actualizarRegistroCUConfiguracionCYLARIA();
                         }
                         else
                         {
@@ -496,6 +513,7 @@ namespace UpdateFirmaCYLARIA
                         if (updateFirmaMaster.reemplazarNodosEspecificosArchConf())
                         {
                             Mensaje("La actualización de nodos del archivo de configuración fue correcta.");
+                            updateFirmaMaster.actualizarRegistroCUConfiguracionCYLARIA();
                         }
                         else
                         {

@@ -758,8 +758,9 @@ namespace UpdateFirmaCYLARIA.Master
         /// <summary>
         /// Optiene la ruta de la configuración pasada de este firma config en el registro de windows del usuario.
         /// </summary>
+        /// <param name="url_version_xml">URL de version.xml del modo silencioso; sin ella se toma SERVER_UPDATE de la configuración del usuario.</param>
         /// <returns></returns>
-        internal bool optenerRutaDeActualizacion()
+        internal bool optenerRutaDeActualizacion(String url_version_xml = null)
         {
             bool resultado = false;
 
@@ -767,16 +768,16 @@ namespace UpdateFirmaCYLARIA.Master
             {
                 string path_current_config = updateFirmaBean.PATH_FILE_XML_CONFIGURACION_USER_WINDOW;
 
-                // When the user configuration file is missing this returns false without a
-                // message.
-                if (File.Exists(path_current_config))
+                // Without url_version_xml, a missing user configuration file returns false without
+                // a message.
+                if (url_version_xml != null || File.Exists(path_current_config))
                 {
                     XmlDocument archivo_xml = new XmlDocument();
                     archivo_xml.XmlResolver = null;
                     enviarMensaje("Opteniendo la URL de descarga de configuración.");
-                    archivo_xml.Load(path_current_config);
+                    if (url_version_xml == null) archivo_xml.Load(path_current_config);
 
-                    String url_obtenida = archivo_xml.SelectSingleNode("/CONFIG_FIRMAONPE/SERVER_UPDATE").InnerText;
+                    String url_obtenida = url_version_xml ?? archivo_xml.SelectSingleNode("/CONFIG_FIRMAONPE/SERVER_UPDATE").InnerText;
                     if (!String.IsNullOrEmpty(url_obtenida))
                     {
                         String final_file_name = updateFirmaBean.FILE_NAME_XML_VERSION;
@@ -840,10 +841,10 @@ namespace UpdateFirmaCYLARIA.Master
                     //la configuración del archivo de configuración que esta en el servidor.
                     string[] configuracion_servidor_version = configuracion_servidor.ToString().Split('.');
 
-                    // Reaching this point means the server is newer overall, so a negative
-                    // difference here can only come from an inconsistent earlier part, which is
-                    // reported by throwing.
-                    int resultado_major = int.Parse(configuracion_servidor_version[1]) - int.Parse(configuracion_local_usuario[1]);
+                    // Reaching this point means the server is newer overall; major, minor and
+                    // revision are compared in that order, each only when the earlier parts are
+                    // equal, so a negative difference (which throws) is not expected.
+                    int resultado_major = int.Parse(configuracion_servidor_version[0]) - int.Parse(configuracion_local_usuario[0]);
                     if (resultado_major == 0)
                     {
                         //No hay mucha diferencia y no amerita cambiar ninguno de los dos.
@@ -866,7 +867,7 @@ namespace UpdateFirmaCYLARIA.Master
                         }
                     }
 
-                    int resultado_minor = int.Parse(configuracion_servidor_version[2]) - int.Parse(configuracion_local_usuario[2]);
+                    int resultado_minor = int.Parse(configuracion_servidor_version[1]) - int.Parse(configuracion_local_usuario[1]);
                     if (resultado_minor == 0)
                     {
                         //No hay mucha diferencia y no amerita cambiar ninguno de los dos.
@@ -890,7 +891,7 @@ namespace UpdateFirmaCYLARIA.Master
                     }
 
 
-                    int resultado_revision = int.Parse(configuracion_servidor_version[3]) - int.Parse(configuracion_local_usuario[3]);
+                    int resultado_revision = int.Parse(configuracion_servidor_version[2]) - int.Parse(configuracion_local_usuario[2]);
 
                     if (resultado_revision >= ultimo_digito)
                     {

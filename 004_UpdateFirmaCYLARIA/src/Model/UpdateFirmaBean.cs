@@ -23,7 +23,7 @@ namespace UpdateFirmaCYLARIA.Model
         /// <summary>
         /// Process name, not a file name, so it has no extension.
         /// </summary>
-        public String FILE_NAME_PROCESS_FIRMA = "calc";
+        public String FILE_NAME_PROCESS_FIRMA = "AppFirmaCYLARIA";
         public String FILE_NAME_UPDATE_FIRMA_EXE = "UpdateFirmaCYLARIA.exe";
         public String FILE_NAME_ZIP_UPDATE = "FirmaCYLARIA.zip";
 
