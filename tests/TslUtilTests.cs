@@ -57,6 +57,7 @@ namespace Security.Tests
             Assert.Equal("CA Raiz", proveedor.ServiceName);
             Assert.Equal("Lima", proveedor.locality);
             Assert.Equal(Pki.ToX509(pki.CaCert).Thumbprint, proveedor.Thumbprint);
+            Assert.Equal("Válido del " + proveedor.ServiceCert.NotBefore + " al " + proveedor.ServiceCert.NotAfter, proveedor.validez);
             Assert.Equal("CN=Firmante TSL", tsl.Subject);
 
             pki.Put("tsl.xml", null);

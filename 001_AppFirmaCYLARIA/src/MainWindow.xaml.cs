@@ -7,7 +7,6 @@ using System.Security.Cryptography.X509Certificates;
 
 
 
-using AppFirmaCYLARIA.Util;
 using System.Windows.Forms.Integration;
 using AppFirmaCYLARIA.Model;
 using TslUtil;
@@ -16,7 +15,6 @@ using AppFirmaCYLARIA.View;
 using System.Diagnostics;
 using CertUtil;
 using AppFirmaCYLARIA.ViewModel;
-using AppFirmaCYLARIA.Util.Exception;
 using System.Windows.Forms.VisualStyles;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -53,6 +51,8 @@ namespace AppFirmaCYLARIA
 
         public LogUtil.Log log = new LogUtil.Log(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.ToString());
         public BackgroundWorker bw = new BackgroundWorker();
+        // Los manejadores de bw se suscriben una sola vez; cada carga solo vuelve a lanzarlo.
+        private bool bwSuscrito = false;
         private ServiceFirma serviceFirma;
         private FirmaBean firmaBean = new FirmaBean();
         private List<FirmaBean> listaFirmaBean = new List<FirmaBean>();
@@ -240,105 +240,109 @@ namespace AppFirmaCYLARIA
             {             
                 verIconosCarga(true, false, false);
 
-                bw.DoWork += (object sender, DoWorkEventArgs args) =>
+                if (!bwSuscrito)
                 {
-                    MessageThreadBean objMessageThreadBean = new MessageThreadBean();
+                    bwSuscrito = true;
+                    bw.DoWork += (object sender, DoWorkEventArgs args) =>
+                    {
+                        MessageThreadBean objMessageThreadBean = new MessageThreadBean();
                
-                    try
-                    {
-                        dataConfigurar.firmarConTSA = firmarConTSA;
-                        serviceFirma = new ServiceFirma(dataConfigurar);
-                        objMessageThreadBean.esError = false;
-                        args.Result = objMessageThreadBean;
-                    }
-                    catch (Exception ex)
-                    {
-                        log.SetMensajeLog("Error Work service firma. " + ex.Message, true);
-                        objMessageThreadBean.esError = true;
-                        objMessageThreadBean.mensaje = ex.Message;
-                        args.Result = objMessageThreadBean;
-                    }
-                };
+                        try
+                        {
+                            dataConfigurar.firmarConTSA = firmarConTSA;
+                            serviceFirma = new ServiceFirma(dataConfigurar);
+                            objMessageThreadBean.esError = false;
+                            args.Result = objMessageThreadBean;
+                        }
+                        catch (Exception ex)
+                        {
+                            log.SetMensajeLog("Error Work service firma. " + ex.Message, true);
+                            objMessageThreadBean.esError = true;
+                            objMessageThreadBean.mensaje = ex.Message;
+                            args.Result = objMessageThreadBean;
+                        }
+                    };
 
-                bw.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs args) =>
-                {
-                    MessageThreadBean objMessageThreadBean = (MessageThreadBean)args.Result;
-
-                    if (objMessageThreadBean.esError)
+                    bw.RunWorkerCompleted += (object sender, RunWorkerCompletedEventArgs args) =>
                     {
-                        verIconosCarga(false, false, true);
-                        log.SetMensajeLog(objMessageThreadBean.mensaje, true);
-                        if (dataConfigurar != null)
-                        {
-                            if (dataConfigurar.ListFirmaBean == null)
-                            {
-                                errorDataConfigurar = true;
-                            }
-                            else
-                            {
-                                errorDataConfigurar = false;
-                            }
-                            if (dataConfigurar.ListTsl == null)
-                            {
-                                errorTsl = true;
-                            }
-                            else
-                            {
-                                errorTsl = false;
-                            }
+                        MessageThreadBean objMessageThreadBean = (MessageThreadBean)args.Result;
 
-                            
-                        }
-                        else
-                        {
-                            errorDataConfigurar = true;
-                            errorTsl = true;
-                        }
-                        if(objMessageThreadBean.mensaje.Equals(ConstantesBean.APLICATION_ERROR_TSA))
-                        {
-                            
-                            WpfMensaje objWpfMensajeConfirm = new WpfMensaje("El documento que desea firmar necesita que la aplicación de FirmaCYLARIA tenga configurado el sello de tiempo, comuníquese con soporte.", "Error Servidor de Tiempo", TipoAlerta.Error);
-                            objWpfMensajeConfirm.ShowDialog();
-                            log.SetMensajeLog("El software de FirmaCYLARIA necesita tener configurardo el TSA, se envia la señal de finalizar: GetCurrentProcess().Kill()", false);
-                            Process.GetCurrentProcess().Kill();
-                        }
-                        
-                    }
-                    else
-                    {
-                        log.SetMensajeLog("Terminó el hilo de serviceFirma", false);
-                        errorTsl = false;
-                        if (serviceFirma != null)
-                        {
-                            if (serviceFirma.tsldoc.activo)
-                            {
-                              
-                                errorTsl = false;
-                            }
-                            else
-                            {
-                                errorTsl = true;
-                            }
-                        }
-                        else
-                        {
-                            errorTsl = true;
-                        }
-                      
-                        if (errorTsl)
+                        if (objMessageThreadBean.esError)
                         {
                             verIconosCarga(false, false, true);
-                            log.SetMensajeLog("No se encontró el TSL", true);
+                            log.SetMensajeLog(objMessageThreadBean.mensaje, true);
+                            if (dataConfigurar != null)
+                            {
+                                if (dataConfigurar.ListFirmaBean == null)
+                                {
+                                    errorDataConfigurar = true;
+                                }
+                                else
+                                {
+                                    errorDataConfigurar = false;
+                                }
+                                if (dataConfigurar.ListTsl == null)
+                                {
+                                    errorTsl = true;
+                                }
+                                else
+                                {
+                                    errorTsl = false;
+                                }
+
+                            
+                            }
+                            else
+                            {
+                                errorDataConfigurar = true;
+                                errorTsl = true;
+                            }
+                            if(objMessageThreadBean.mensaje.Equals(ConstantesBean.APLICATION_ERROR_TSA))
+                            {
+                            
+                                WpfMensaje objWpfMensajeConfirm = new WpfMensaje("El documento que desea firmar necesita que la aplicación de FirmaCYLARIA tenga configurado el sello de tiempo, comuníquese con soporte.", "Error Servidor de Tiempo", TipoAlerta.Error);
+                                objWpfMensajeConfirm.ShowDialog();
+                                log.SetMensajeLog("El software de FirmaCYLARIA necesita tener configurardo el TSA, se envia la señal de finalizar: GetCurrentProcess().Kill()", false);
+                                Process.GetCurrentProcess().Kill();
+                            }
+                        
                         }
                         else
                         {
-                            verIconosCarga(false, true, false);
-                            log.SetMensajeLog("TSL OK", false);
-                        }
+                            log.SetMensajeLog("Terminó el hilo de serviceFirma", false);
+                            errorTsl = false;
+                            if (serviceFirma != null)
+                            {
+                                if (serviceFirma.tsldoc.activo)
+                                {
+                              
+                                    errorTsl = false;
+                                }
+                                else
+                                {
+                                    errorTsl = true;
+                                }
+                            }
+                            else
+                            {
+                                errorTsl = true;
+                            }
+                      
+                            if (errorTsl)
+                            {
+                                verIconosCarga(false, false, true);
+                                log.SetMensajeLog("No se encontró el TSL", true);
+                            }
+                            else
+                            {
+                                verIconosCarga(false, true, false);
+                                log.SetMensajeLog("TSL OK", false);
+                            }
 
-                    }
+                        }
                     
-                };
+                    };
+                }
 
                 log.SetMensajeLog("Inicia hilo de serviceFirma", false);
                 if (!bw.IsBusy)
@@ -454,6 +458,7 @@ namespace AppFirmaCYLARIA
                                 if (File.Exists(param))
                                 {
                                     log.SetMensajeLog("El archivo existe. Intentamos abrirlo.", false);
+                                    firmaParam = new EjecutaParam { rutaPdf = param, inTipo = "0" };
                                     abrirArchivoPDF(param);
                                 }
                                 else
@@ -894,6 +899,16 @@ namespace AppFirmaCYLARIA
                                 log.SetMensajeLog("Cambia .pdf por [VF].pdf", false);
                                 rpta_trim = rentornaoligr.Replace(".pdf", "[VF].pdf");
                             }
+                            else if (item.Tipo.Equals("3"))
+                            {
+                                log.SetMensajeLog("Cambia .pdf por [AF].pdf", false);
+                                rpta_trim = rentornaoligr.Replace(".pdf", "[AF].pdf");
+                            }
+                            else if (item.Tipo.Equals("4"))
+                            {
+                                log.SetMensajeLog("Cambia .pdf por [RF].pdf", false);
+                                rpta_trim = rentornaoligr.Replace(".pdf", "[RF].pdf");
+                            }
                             else
                             {
                                 log.SetMensajeLog("Cambia .pdf por [F].pdf", false);
@@ -956,7 +971,7 @@ namespace AppFirmaCYLARIA
                         objWpfMensajeConfirm.Owner = this;
                         objWpfMensajeConfirm.ShowDialog();
 
-                        if (objWpfMensajeConfirm.confirmRpta == ConfirmationResult.Confirmar)
+                        if (objWpfMensajeConfirm.confirmRpta == ConfirmRpta.si)
                         {
                             log.SetMensajeLog("Se confirmó la eliminación y creacion de la carpeta destino", false);
                             log.SetMensajeLog("Delete carpeta destino existente", false);                           
@@ -1584,6 +1599,7 @@ namespace AppFirmaCYLARIA
                         else if (File.Exists(param))
                         {
                             log.SetMensajeLog("El archivo existe. Intentamos abrirlo.", false);
+                            firmaParam = new EjecutaParam { rutaPdf = param, inTipo = "0" };
                             abrirArchivoPDF(param);
                         }
                         else
@@ -2106,7 +2122,7 @@ namespace AppFirmaCYLARIA
                 if (data.Length == 1)
                 {
                     string dataFileTxt = data[0].ToString();
-                    
+                    firmaParam = new EjecutaParam { rutaPdf = dataFileTxt, inTipo = "0" };
                     abrirArchivoPDF(dataFileTxt,true);                   
 
                 }
@@ -2286,6 +2302,7 @@ namespace AppFirmaCYLARIA
                     cerrarPDF();
 
                     rutaCarpetaPdf = dlg.SelectedPath;
+                    firmaParam = new EjecutaParam { inTipo = "0" };
                     serviceParametro.firmaMasiva = false;
                     openCarpetaPdf = true;
                     mensaje = serviceFirmaCarpeta.abrirCarpetaPDF(this.rutaCarpetaPdf, this);
@@ -2450,7 +2467,7 @@ namespace AppFirmaCYLARIA
                 MensajePaginasDiferentes objWpfMensajeConfirm = new MensajePaginasDiferentes(mensajeError, "Confirmación de la Firma Digital en todas las páginas");
                 objWpfMensajeConfirm.ShowDialog();
 
-                if (objWpfMensajeConfirm.confirmRpta4 == ConfirmationResult.Cancelar)
+                if (objWpfMensajeConfirm.confirmRpta4 == ConfirmRpta4.cancelar)
                 {
                     estadoDocumentos = true;
                     return estadoDocumentos;
@@ -2487,7 +2504,7 @@ namespace AppFirmaCYLARIA
                 MensajePaginasDiferentes objWpfMensajeConfirm = new MensajePaginasDiferentes(mensajeError, "Confirmación de la Firma Digital en todas las páginas");
                 objWpfMensajeConfirm.ShowDialog();
 
-                if (objWpfMensajeConfirm.confirmRpta4 == ConfirmationResult.Cancelar)
+                if (objWpfMensajeConfirm.confirmRpta4 == ConfirmRpta4.cancelar)
                 {
                     estadoDocumentos = true;
                     return estadoDocumentos;
@@ -2508,7 +2525,7 @@ namespace AppFirmaCYLARIA
                 MensajeFirmaNumTodasLasPaginas objWpfMensajeConfirm = new MensajeFirmaNumTodasLasPaginas(mensajeError, "Confirmación de la Firma Digital en todas las páginas");
                 objWpfMensajeConfirm.ShowDialog();
 
-                if (objWpfMensajeConfirm.confirmRpta3 == ConfirmationResult.Cancelar)
+                if (objWpfMensajeConfirm.confirmRpta3 == ConfirmRpta3.cancelar)
                 {
                     estado = true;
                     return estado;
@@ -2542,7 +2559,7 @@ namespace AppFirmaCYLARIA
                     MensajeFirmaNumTodasLasPaginas objWpfMensajeConfirm = new MensajeFirmaNumTodasLasPaginas(mensajeError, "Confirmación de la Firma Digital en todas las páginas");
                     objWpfMensajeConfirm.ShowDialog();
 
-                    if (objWpfMensajeConfirm.confirmRpta3 == ConfirmationResult.Cancelar)
+                    if (objWpfMensajeConfirm.confirmRpta3 == ConfirmRpta3.cancelar)
                     {
                         estado = true;
                         return estado;

@@ -27,16 +27,13 @@ namespace AppFirmaCYLARIA
         }
         private void btnSi_Click(object sender, RoutedEventArgs e)
         {
-            // The answer is set before the checkbox check, so closing by other means after a
-            // refused "Sí" still leaves si unless Alt+F4 resets it.
-            confirmRpta2 = ConfirmRpta2.si;
-
             bool acepta = chAceptar.IsChecked.Value;
             // The window stays open until the conditions checkbox is ticked.
             if (!acepta) {
                 System.Windows.MessageBox.Show("Debe 'Aceptar las condiciones de la firma digital masiva'", "Mensaje", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
+            confirmRpta2 = ConfirmRpta2.si;
             Close();
         }
 

@@ -61,7 +61,7 @@ namespace AppFirmaCYLARIA
             try
             {
                 errorSelloTiempo = false;
-                HashAlgorithm = CertUtil.HashAlgorithm.SHA_256;
+                HashAlgorithm = CertUtil.HashAlgorithm.SHA256;
                 utilCrl = new CertUtil.UtilCrl(serviceUtils.userFolderPathCache);
                 ocspClient = new CertUtil.UtilOcsp();
                 tsldoc = new TslUtil.TslXml(serviceUtils.userFolderPathCache);
@@ -310,14 +310,14 @@ namespace AppFirmaCYLARIA
                 }
 
                 log.SetMensajeLog("Validamos la OCSP", false);
-                OcspStatus ocspStatus = OcspStatus.unknown; ;
+                OcspStatus ocspStatus = OcspStatus.Desconocido; ;
                 byte[] ocsp= ocspClient.obtenerRespuesta(ref ocspStatus, x509cert);
               
                 log.SetMensajeLog("ocsp: " + ocsp, false);
                 log.SetMensajeLog("ocspStatus: " + ocspStatus, false);
                 if (ocsp != null)
                 {
-                    if (ocspStatus == OcspStatus.revoked)
+                    if (ocspStatus == OcspStatus.Revocado)
                     {
                         menError = "OCSP: Certificado Revocado";
                         mensajeBean.Tipo = TipoMensaje.FirmaCRLServer;
@@ -326,7 +326,7 @@ namespace AppFirmaCYLARIA
                     }
                     else
                     {
-                        if (ocspStatus == OcspStatus.ok)
+                        if (ocspStatus == OcspStatus.Correcto)
                         {
                             log.SetMensajeLog("Firmando File PDF con FirmarPDFOcsp", false);
                             estado = FirmarPDFOcsp(x509cert, datosBean, ocsp);
@@ -942,7 +942,7 @@ namespace AppFirmaCYLARIA
             DateTime now = DateTime.Now;
 
             // Obtener el objeto Certificado o X509Certificate2
-            X509Certificate2 x509Certificate2 = CertUtilService.getX509Certificate(Certificate);
+            Org.BouncyCastle.X509.X509Certificate x509Certificate2 = CertUtilService.getX509Certificate(Certificate);
 
             X509CertificateParser x509CertificateParser = new X509CertificateParser();
             // Convertir el Certificado en un X509Certificate.

@@ -186,7 +186,7 @@ namespace AppFirmaCYLARIA
                     if (!reporteVerificacionBean.listCertInfoReport[i].esIntegro)
                     {
                         document.Add(p("Error de integridad", errorFont, true, 1));
-                        document.Add(p("En la firma N° " + (i + 1).ToString(), pageNumberFont, false, 1));
+                        document.Add(p("En la firma N° " + (reporteVerificacionBean.listCertInfoReport.Count - i).ToString(), pageNumberFont, false, 1));
                         esIntegroDoc = false;
                     }
                 }

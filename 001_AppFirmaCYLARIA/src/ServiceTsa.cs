@@ -17,6 +17,7 @@ using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Asn1.Cmp;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Asn1.Nist;
 
 using CertUtil;
 using TslUtil;
@@ -106,7 +107,7 @@ namespace AppFirmaCYLARIA
             TimeStampRequestGenerator tsqGenerator = new TimeStampRequestGenerator();
             tsqGenerator.SetCertReq(true);
             BigInteger nonce = BigInteger.ValueOf(DateTime.Now.Ticks + Environment.TickCount);
-            TimeStampRequest request = tsqGenerator.Generate(X509ObjectIdentifiers.IdSha256.Id, imprint, nonce);
+            TimeStampRequest request = tsqGenerator.Generate(NistObjectIdentifiers.IdSha256.Id, imprint, nonce);
             byte[] requestBytes = request.GetEncoded();
 
             // Call the communications layer
@@ -250,7 +251,7 @@ namespace AppFirmaCYLARIA
             timeStampRequestGenerator.SetCertReq(true);
             BigInteger nonce = BigInteger.ValueOf(DateTime.Now.Ticks + Environment.TickCount);
             byte[] hashOriginal = new byte[32];
-            TimeStampRequest timeStampRequest = timeStampRequestGenerator.Generate(X509ObjectIdentifiers.IdSha256.Id, hashOriginal, nonce);
+            TimeStampRequest timeStampRequest = timeStampRequestGenerator.Generate(NistObjectIdentifiers.IdSha256.Id, hashOriginal, nonce);
             byte[] encodedTimeStampRequest = timeStampRequest.GetEncoded();
 
             byte[] response = GetTSAResponse(encodedTimeStampRequest);

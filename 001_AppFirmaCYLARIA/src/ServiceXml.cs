@@ -8,7 +8,6 @@ namespace AppFirmaCYLARIA
     using System.Collections.Generic;
     using LogUtil;
     using TslUtil;
-    using CrlUtil;
     using CertUtil;
     using System.Windows.Controls;
 

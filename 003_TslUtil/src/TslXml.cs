@@ -187,6 +187,8 @@ namespace TslUtil
                                     }
 
                                 }
+                                tsl.notBefore = tsl.ServiceCert?.NotBefore.ToString();
+                                tsl.notAfter = tsl.ServiceCert?.NotAfter.ToString();
                                 try
                                 {
                                     tsl.SubjectName = tspServInfo.SelectSingleNode("tsl:ServiceDigitalIdentity/tsl:DigitalId/tsl:X509SubjectName", nsmgr).InnerText.Trim();

@@ -53,6 +53,12 @@ namespace AppFirmaCYLARIA.Properties {
             }
         }
         
+        internal static string NOMBRE_PROCESO {
+            get {
+                return ResourceManager.GetString("NOMBRE_PROCESO", resourceCulture);
+            }
+        }
+        
         internal static System.Drawing.Bitmap encabezadoImagen {
             get {
                 object obj = ResourceManager.GetObject("encabezadoImagen", resourceCulture);

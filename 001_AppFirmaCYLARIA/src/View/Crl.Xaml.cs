@@ -19,6 +19,8 @@ namespace AppFirmaCYLARIA.View
         public Crl()
         {
             this.InitializeComponent();
+            dc.ListCrl = serviceXml.readCrlXml();
+            refrescarDataCrl();
         }
 
         private void btnNuevo_Crl_Click(object sender, RoutedEventArgs e)
@@ -61,6 +63,9 @@ namespace AppFirmaCYLARIA.View
         {
             int contadorNroItems = 0;
             CrlBean itemCrl = new CrlBean();
+            dgCrl.CommitEdit(DataGridEditingUnit.Row, true);
+            serviceXml.refrescarBD();
+            serviceXml.verificarExisteListaCrl();
             serviceXml.deleteCrlXml(itemCrl);
             foreach (CrlBean crl in this.dgCrl.Items.SourceCollection)
             {
@@ -115,6 +120,7 @@ namespace AppFirmaCYLARIA.View
             System.Windows.MessageBox.Show(itemCrl.Id);
             if (selectedIndex != 0)
             {
+                serviceXml.refrescarBD();
                 serviceXml.deleteIdCrlXml(itemCrl);
                 System.Windows.MessageBox.Show("Crl Eliminado", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
             }

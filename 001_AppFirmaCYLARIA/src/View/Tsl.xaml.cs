@@ -23,6 +23,8 @@ namespace AppFirmaCYLARIA.View
         public Tsl()
         {
             InitializeComponent();
+            dc.ListTsl = serviceXml.readTslXml();
+            refrescarDataTsl();
         }
 
         private void btnNuevo_Tsl_Click(object sender, RoutedEventArgs e)
@@ -75,6 +77,11 @@ namespace AppFirmaCYLARIA.View
             // Ids are renumbered from 1 in grid order on every save; with three named rows the
             // stored ids are 1, 2, 3.
             int sequenceId = 0;
+            // The row being typed is committed to its TslBean first, and the file is reread, so what
+            // other screens saved since this one loaded is kept.
+            dgTsl.CommitEdit(DataGridEditingUnit.Row, true);
+            serviceXml.refrescarBD();
+            serviceXml.verificarExisteListaTsl();
             // The stored list is deleted first and then rebuilt from the rows that have a name.
             serviceXml.deleteTslXml(tslBean);
             foreach (TslBean item in dgTsl.Items.SourceCollection)
@@ -170,6 +177,7 @@ namespace AppFirmaCYLARIA.View
 
             if (nro != 0)
             {
+                serviceXml.refrescarBD();
                 serviceXml.deleteIdTslXml(tslBean);
                 MessageBox.Show("Tsl Eliminado", "Information", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }

@@ -1,4 +1,3 @@
-using AppFirmaCYLARIA.Util;
 using LogUtil;
 using System;
 using System.Windows;

@@ -253,11 +253,11 @@ namespace AppFirmaCYLARIA.ViewModel
                 log.SetMensajeLog("Validamos la OCSP", false);
                 // Starts as Unknown, and obtenerRespuesta updates it through ref. A non-null
                 // response is reused for every file below.
-                CertUtil.OcspStatus ocspStatus = OcspStatus.Unknown;
+                CertUtil.OcspStatus ocspStatus = OcspStatus.Desconocido;
                 byte[] ocsp = ocspClient.obtenerRespuesta(ref ocspStatus, x509Certificate2);
                 log.SetMensajeLog("ocsp: " + ocsp, false);
                 log.SetMensajeLog("ocspStatus: " + ocspStatus, false);
-                if (ocspStatus == OcspStatus.Revoked)
+                if (ocspStatus == OcspStatus.Revocado)
                 {
                     msgcert = "OCSP: Certificado Revocado";
                     mensajeBean.Tipo = TipoMensaje.FirmaCRLServer;
@@ -266,7 +266,7 @@ namespace AppFirmaCYLARIA.ViewModel
                 }
 
                 //Validar Crl
-                if (ocspStatus != OcspStatus.Good)
+                if (ocspStatus != OcspStatus.Correcto)
                 {
                     // Only Revoked stops signing on the OCSP path. Any status other than Good
                     // falls back to the CRL.

@@ -1,7 +1,5 @@
-using AppFirmaCYLARIA.Exceptions;
 using AppFirmaCYLARIA.Properties;
 using AppFirmaCYLARIA.View;
-using AppFirmaCYLARIA.View.Desarrollo;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using LogUtil;
@@ -192,9 +190,9 @@ namespace AppFirmaCYLARIA.ViewModel
                 MensajeConfirmFirmaMasiva mensajeConfirmFirmaMasivaUS = new MensajeConfirmFirmaMasiva(mensaje ?? "", "Confirmación de la Firma Digital Masiva");
                 mensajeConfirmFirmaMasivaUS.Owner = owner;
                 mensajeConfirmFirmaMasivaUS.ShowDialog();
-                // The dialog reports acceptance as MessageBoxResult.None; any other value is
+                // The dialog reports acceptance as ConfirmRpta2.si; any other value is
                 // treated as a cancel.
-                if (mensajeConfirmFirmaMasivaUS.confirmRpta2 == MessageBoxResult.None)
+                if (mensajeConfirmFirmaMasivaUS.confirmRpta2 == ConfirmRpta2.si)
                 {
                     try
                     {
@@ -302,10 +300,10 @@ namespace AppFirmaCYLARIA.ViewModel
 
                 //Validar OCSP para OFICIO VIRTUAL (SGD)
                 log.SetMensajeLog("Validamos la OCSP - SGD", false);
-                CertUtil.OcspStatus ocspStatus = CertUtil.OcspStatus.NOT_DECIDED;
+                CertUtil.OcspStatus ocspStatus = CertUtil.OcspStatus.Desconocido;
                 byte[] ocspResponseData = ocspClient.obtenerRespuesta(ref ocspStatus, x509Certificate2);
                 log.SetMensajeLog("ocspStatus: " + ocspStatus, false);
-                if (ocspStatus == CertUtil.OcspStatus.CERTIFICATE_REVOKED)
+                if (ocspStatus == CertUtil.OcspStatus.Revocado)
                 {
                     mensajeF = "OCSP: Certificado Revocado";
                     mensajeBean.Tipo = TipoMensaje.FirmaCRLServer;
@@ -316,7 +314,7 @@ namespace AppFirmaCYLARIA.ViewModel
                 {
                     // The CRL is consulted only when OCSP gives no definite answer; a GOOD answer
                     // skips it, and a REVOKED answer has already thrown.
-                    if (ocspStatus != CertUtil.OcspStatus.CERTIFICATE_GOOD)
+                    if (ocspStatus != CertUtil.OcspStatus.Correcto)
                     {
                         log.SetMensajeLog("Validamos la CRL", false);
                         flag = utilCrl.IsCertificatesInCrl(x509Certificate2, out mensajeF);
