@@ -889,10 +889,15 @@ namespace AppFirmaCYLARIA
                         {
                             string rentornaoligr = item.Ruta_pdf;
                             var rpta_trim = "";
-                            if (item.Tipo.Equals("1"))
+                            if (item.Tipo.Equals("1") && item.Numero != null)
                             {
                                 log.SetMensajeLog("Cambia .pdf por [NF].pdf", false);
                                 rpta_trim = rentornaoligr.Replace(".pdf", "[NF].pdf");
+                            }
+                            else if (item.Tipo.Equals("1"))
+                            {
+                                log.SetMensajeLog("Cambia .pdf por [F].pdf", false);
+                                rpta_trim = rentornaoligr.Replace(".pdf", "[F].pdf");
                             }
                             else if (item.Tipo.Equals("2"))
                             {
