@@ -72,6 +72,7 @@ namespace AppFirmaCYLARIA
         /// estadoIconError recomputes it.
         /// </summary>
         public Boolean verifyIntegrity { get { if (pkcs7 != null) return pkcs7.Verify(); else return false; } } 
+        public String ModificationDetection { get { if (verifyIntegrity) return "No"; else return "Sí"; } }
         public Boolean signingCertificateFoundedInTsl { set; get; }
         public Boolean certFoundedInCrl { set; get; }
         public Boolean certTimeStampFoundedInTsl { set; get; }
