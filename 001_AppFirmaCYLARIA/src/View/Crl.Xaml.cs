@@ -128,6 +128,7 @@ namespace AppFirmaCYLARIA.View
             {
                 System.Windows.MessageBox.Show("Debe seleccionar CRL", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
             }
+            dc.ListCrl = serviceXml.readCrlXml();
             refrescarDataCrl();
         }
     }

@@ -185,6 +185,7 @@ namespace AppFirmaCYLARIA.View
             {
                 MessageBox.Show("Para eliminar, debe seleccionar TSL", "Information", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
+            dc.ListTsl = serviceXml.readTslXml();
             refrescarDataTsl();
         }
 
