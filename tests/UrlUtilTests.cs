@@ -21,7 +21,7 @@ namespace Security.Tests
         {
             pki.Put("descarga.bin", new byte[] { 1, 2, 3 });
             string file = Pki.TempFolder() + "descarga.bin";
-            UrlService.downloadFile(pki.BaseUrl + "descarga.bin", file);
+            Assert.True(UrlService.downloadFile(pki.BaseUrl + "descarga.bin", file));
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(file));
             var e = Assert.Throws<UrlException>(() => UrlService.downloadFile("http://127.0.0.1:1/nada", file + "2"));
             Assert.StartsWith("Error en acceso a Red", e.Message);

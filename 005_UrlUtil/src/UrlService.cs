@@ -93,6 +93,7 @@ namespace UrlUtil{
                     // catch-all Exception handler must stay last, or it would hide the specific
                     // messages.
                     urlWebClient.DownloadFile(url, file);
+                    ret = true;
                 }
                 catch (WebException webEx)
                 {
