@@ -13,15 +13,12 @@ namespace LogUtil
         private static string rutaArchivoLog;
 
         /// <param name="rutaCarpetaLogs">Carpeta donde se escribe el log del día.</param>
-        /// <param name="borrarLogAnterior">true: el log del día se empieza de nuevo.</param>
         public static void IniciaLog(string rutaCarpetaLogs, bool borrarLogAnterior)
         {
             Directory.CreateDirectory(rutaCarpetaLogs);
             string ruta = Path.Combine(rutaCarpetaLogs, "log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
             lock (bloqueo)
             {
-                if (borrarLogAnterior && File.Exists(ruta))
-                    File.Delete(ruta);
                 rutaArchivoLog = ruta;
             }
         }
