@@ -894,11 +894,6 @@ namespace AppFirmaCYLARIA
                                 log.SetMensajeLog("Cambia .pdf por [NF].pdf", false);
                                 rpta_trim = rentornaoligr.Replace(".pdf", "[NF].pdf");
                             }
-                            else if (item.Tipo.Equals("1"))
-                            {
-                                log.SetMensajeLog("Cambia .pdf por [F].pdf", false);
-                                rpta_trim = rentornaoligr.Replace(".pdf", "[F].pdf");
-                            }
                             else if (item.Tipo.Equals("2"))
                             {
                                 log.SetMensajeLog("Cambia .pdf por [VF].pdf", false);
