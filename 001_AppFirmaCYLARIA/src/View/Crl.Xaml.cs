@@ -85,6 +85,7 @@ namespace AppFirmaCYLARIA.View
                 }
             }
             System.Windows.MessageBox.Show("Guardado correctamente", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
+            dc.ListCrl = serviceXml.readCrlXml();
             dgCrl.ItemsSource = dc.ListCrl;
             btnNuevo_Crl.IsEnabled = true;
             btnEliminar_Crl.IsEnabled = true;
@@ -116,7 +117,7 @@ namespace AppFirmaCYLARIA.View
         {
             CrlBean itemCrl = new CrlBean();
             int selectedIndex = Convert.ToInt32((this.dgCrl.SelectedIndex.ToString())) + 1;
-            itemCrl.Id = Convert.ToString(selectedIndex);
+            itemCrl.Id = (this.dgCrl.SelectedItem as CrlBean)?.Id;
             System.Windows.MessageBox.Show(itemCrl.Id);
             if (selectedIndex != 0)
             {

@@ -104,6 +104,7 @@ namespace AppFirmaCYLARIA.View
             MessageBox.Show("Guardado correctamente", "Information", MessageBoxButton.OK, MessageBoxImage.Asterisk);
 
 
+            dc.ListTsl = serviceXml.readTslXml();
             dgTsl.ItemsSource = dc.ListTsl;
 
             btnNuevo_Tsl.IsEnabled = true;
@@ -169,10 +170,10 @@ namespace AppFirmaCYLARIA.View
         {
             int nro = 0;
             int selectTsl = dgTsl.SelectedIndex;
-            // The row index plus one is taken as the Id, which matches the numbering saveTsl
-            // writes; with no selection the index is -1 and nro becomes 0.
+            // The Id is the selected row's own, as last read from the file; with no selection the
+            // index is -1 and nro becomes 0.
             nro = (Convert.ToInt32(selectTsl.ToString()) + 1);
-            tslBean.Id = Convert.ToString(nro);
+            tslBean.Id = (dgTsl.SelectedItem as TslBean)?.Id;
             MessageBox.Show("index: " + nro + "Id: " + tslBean.Id);
 
             if (nro != 0)
