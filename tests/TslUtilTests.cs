@@ -14,10 +14,12 @@ namespace Security.Tests
         private readonly Pki pki = Pki.Local;
 
         /// <summary>A TSL with one provider whose service certificate is the test CA, signed by its own key.</summary>
-        private string Tsl(string name, bool tampered)
+        private string Tsl(string name, bool tampered, string nextUpdate = null)
         {
             var doc = new XmlDocument { PreserveWhitespace = true };
-            doc.LoadXml("<TrustServiceStatusList xmlns='http://uri.etsi.org/02231/v2#'><TrustServiceProviderList><TrustServiceProvider>"
+            doc.LoadXml("<TrustServiceStatusList xmlns='http://uri.etsi.org/02231/v2#'>"
+                + (nextUpdate == null ? "" : "<SchemeInformation><NextUpdate><dateTime>" + nextUpdate + "</dateTime></NextUpdate></SchemeInformation>")
+                + "<TrustServiceProviderList><TrustServiceProvider>"
                 + "<TSPInformation><TSPName><Name>Proveedor de Prueba</Name></TSPName><TSPAddress><PostalAddresses><PostalAddress>"
                 + "<StreetAddress>Av. Uno 1</StreetAddress><Locality>Lima</Locality><CountryName>PE</CountryName></PostalAddress></PostalAddresses>"
                 + "<ElectronicAddress><URI>mailto:ca@prueba.test</URI></ElectronicAddress></TSPAddress></TSPInformation>"
@@ -64,6 +66,22 @@ namespace Security.Tests
             var desdeCache = new TslXml(cache);
             desdeCache.initXml(pki.BaseUrl + "tsl.xml");
             Assert.True(desdeCache.activo, desdeCache.Mensaje);
+        }
+
+        [Fact]
+        public void InitXml_DownloadsAgainACachedTslPastItsNextUpdate()
+        {
+            string cache = Pki.TempFolder();
+            string url = Tsl("tsl-vencida.xml", false, DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-ddTHH:mm:ssZ"));
+            var vieja = new TslXml(cache);
+            vieja.initXml(url);
+            Assert.True(vieja.activo, vieja.Mensaje);
+
+            Tsl("tsl-vencida.xml", false, DateTime.UtcNow.AddDays(30).ToString("yyyy-MM-ddTHH:mm:ssZ"));
+            var nueva = new TslXml(cache);
+            nueva.initXml(url);
+            Assert.True(nueva.activo, nueva.Mensaje);
+            Assert.NotEqual(vieja.certSubject.Thumbprint, nueva.certSubject.Thumbprint);
         }
 
         [Fact]

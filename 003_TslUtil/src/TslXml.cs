@@ -362,6 +362,20 @@ namespace TslUtil
             if (rgRawTsl != null)
             {
                 ret = true;
+                // una TSL en cache cuya siguiente actualizacion ya paso se vuelve a descargar
+                XmlDocument receipt = new XmlDocument();
+                receipt.XmlResolver = null;
+                using (MemoryStream stream = new MemoryStream(rgRawTsl))
+                {
+                    receipt.Load(stream);
+                }
+                XmlNamespaceManager nsmgr = new XmlNamespaceManager(receipt.NameTable);
+                nsmgr.AddNamespace("tsl", "http://uri.etsi.org/02231/v2#");
+                if (receipt.SelectSingleNode("//tsl:SchemeInformation/tsl:NextUpdate", nsmgr) != null && !validateNexUpdate(receipt))
+                {
+                    ret = false;
+                    mensaje = Mensaje;
+                }
             }
             else
             {
@@ -448,7 +462,6 @@ namespace TslUtil
         #region validaciones
         private bool validateNexUpdate(XmlDocument receipt)
         {
-            // para futura actualizacion
             bool ret = true;
             try
             {
