@@ -106,7 +106,7 @@ namespace TslUtil
 
                     // download
                     log.SetMensajeLog("init getTslWebToCache", false);
-                    mensaje = getTslWebToCache(urlTsl, fileName);
+                    string error = getTslWebToCache(urlTsl, fileName);
                     log.SetMensajeLog("end getTslWebToCache", false);
 
                     log.SetMensajeLog("init getTslFromCache", false);
@@ -115,7 +115,7 @@ namespace TslUtil
                        log.SetMensajeLog("end descargar tsl from web:"+urlTsl, false);
 
                     if (rawTsl == null)
-                        throw new TslException("No se puede obtener la TSL");
+                        throw new TslException(error == "OK" ? "No se puede obtener la TSL" : error);
                     cargaXml(rawTsl);
                 }
             }
