@@ -60,6 +60,8 @@ namespace UrlUtil{
             {
                 // GetResponse throws for 4xx and 5xx replies with status ProtocolError, so those
                 // codes end up here. Any other failure also returns false below.
+                if (wge.Response != null)
+                    wge.Response.Close();
                 if (wge.Status == WebExceptionStatus.ProtocolError)
                 {
                     return false;
