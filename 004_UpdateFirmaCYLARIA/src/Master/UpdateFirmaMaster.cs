@@ -1035,10 +1035,9 @@ namespace UpdateFirmaCYLARIA.Master
                     //se cambian los tags seleccionados de la conf. local con los de conf servidor.
                     foreach (String tag_nodo in lista_nodos)
                     {
-                        // Each tag name is used as an XPath step and must exist in both files; a
-                        // missing node makes SelectSingleNode return null, which throws and aborts
-                        // the whole merge before saving.
-                        if (!String.IsNullOrEmpty(configurcion_local_usuario.SelectSingleNode(".//" + tag_nodo).OuterXml))
+                        // Each tag name is used as an XPath step; a tag missing from either file is
+                        // skipped and the others are still replaced.
+                        if (configurcion_local_usuario.SelectSingleNode(".//" + tag_nodo) != null && configuracion_servidor.SelectSingleNode(".//" + tag_nodo) != null)
                         {
                             configurcion_local_usuario.SelectSingleNode(".//" + tag_nodo).InnerXml = configuracion_servidor.SelectSingleNode(".//" + tag_nodo).InnerXml;
                         }
