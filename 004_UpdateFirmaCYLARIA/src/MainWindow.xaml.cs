@@ -414,7 +414,12 @@ namespace UpdateFirmaCYLARIA
         {
 
             string mensaje;
-            if (descomprimirArchivosFirmaCYLARIA())
+            if (e.Error != null)
+            {
+                mensaje = "No se descargo el archivo de actualización: " + e.Error.Message;
+                Mensaje(mensaje, true);
+            }
+            else if (descomprimirArchivosFirmaCYLARIA())
             {
                 Mensaje("La extracción de archivos se aplico correctamente.");
                 if (updateFirmaMaster.actualizarRegistroCUFirmaCYLARIA())
@@ -491,7 +496,11 @@ namespace UpdateFirmaCYLARIA
             try
             {
                 Mensaje("Descarga del archivo de configuración finalizada.");
-                if (File.Exists(updateFirmaMaster.updateFirmaBean.PATH_FILE_XML_CONFIGURACION_DESCARGADA))
+                if (e.Error != null)
+                {
+                    Mensaje("No se descargo el archivo de configuración: " + e.Error.Message, true);
+                }
+                else if (File.Exists(updateFirmaMaster.updateFirmaBean.PATH_FILE_XML_CONFIGURACION_DESCARGADA))
                 {
                     Mensaje("Determino si el archivo es configuracion es muy antiguo.");
                     if (updateFirmaMaster.seReemplazaArchivoConfiguracion())
