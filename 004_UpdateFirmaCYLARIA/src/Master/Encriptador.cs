@@ -16,7 +16,7 @@ namespace UpdateFirmaCYLARIA.Master
         /// </summary>
         public string GetMD5HashFromFile(string fileName)
         {
-            FileStream file = new FileStream(fileName, FileMode.Open);
+            FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             MD5 md5 = new MD5CryptoServiceProvider();
             byte[] retVal = md5.ComputeHash(file);
             file.Close();
@@ -35,7 +35,7 @@ namespace UpdateFirmaCYLARIA.Master
         /// </summary>
         public string GetSHA1HashFromFile(string fileName)
         {
-            FileStream file = new FileStream(fileName, FileMode.Open);
+            FileStream file = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             SHA1 sha1 = new SHA1CryptoServiceProvider();
             byte[] retVal = sha1.ComputeHash(file);
             file.Close();
