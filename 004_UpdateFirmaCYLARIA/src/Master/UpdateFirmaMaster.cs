@@ -314,13 +314,13 @@ namespace UpdateFirmaCYLARIA.Master
                                 //guardando en la variable local del updateMaster
                                 regWinBean.REG_CU_VERSION_FIRMA_VALUE = regWinBean.REG_LM_VERSION_FIRMA_VALUE;
                                 regWinBean.REG_CU_VERSION_CONFIGURACION_VALUE = regWinBean.REG_LM_VERSION_CONFIG_VALUE;
+
+                                // A key that already existed could not be read in
+                                // existeRegistroConfiguracionWindows, so only a key created here
+                                // gives the CU values and true.
+                                dioResultado = true;
+                                this.enviarMensaje("Lectura y escritura del CURRENT_USER y LOCAL_MACHINE satisfactoria.");
                             }
-
-
-                            // This is reached with true even when the key already existed; the CU
-                            // values in regWinBean are only set inside the branch.
-                            dioResultado = true;
-                            this.enviarMensaje("Lectura y escritura del CURRENT_USER y LOCAL_MACHINE satisfactoria.");
                         }
                         else 
                         {
