@@ -408,7 +408,8 @@ namespace AppFirmaCYLARIA
             int psize_Height = (int)size.Height;
 
             // When nCampoVB is 1, no stamp exists yet. The stamps then fill three runs: up the
-            // left column, along the bottom row, then up further columns to the right.
+            // left column, leftward along the bottom row from the right edge up to the left
+            // column, then up columns from the right edge leftward, above the bottom row.
             if (nCampoVB > 1)
             {
                 int pos = 0;
@@ -432,9 +433,9 @@ namespace AppFirmaCYLARIA
                 {
                     // 2 - Segunda linea
                     pos = 2;
-                    posicionX = pX1 + 85;
+                    posicionX = pX1 - 85;
                     posicionY = 125;
-                    if (posicionX >= psize_Width)
+                    if (posicionX - 85 < 90)
                     {
                         pos = 3;
                         posicionX = psize_Width - 5;
@@ -445,14 +446,14 @@ namespace AppFirmaCYLARIA
                 {
 
                     // In a right-hand column, stamps stack upward. When a stack reaches the top
-                    // limit, a new column starts 95 units to the right, back at height 125.
+                    // limit, a new column starts 95 units to the left, back at height 200.
                     pos = 3;
                     posicionX = pX1;
                     posicionY = pY1 + 75;
                     if (posicionY >= psize_Height - 140)
                     {
-                        posicionX = pX1 + 95;
-                        posicionY = 125;
+                        posicionX = pX1 - 95;
+                        posicionY = 200;
                     }
 
                 }
@@ -696,9 +697,9 @@ namespace AppFirmaCYLARIA
                     {
                         // 2 - Segunda linea
                         pos = 2;
-                        posicionX = pX1 + 85;
+                        posicionX = pX1 - 85;
                         posicionY = 125;
-                        if (posicionX >= psize_Width)
+                        if (posicionX - 85 < 90)
                         {
                             pos = 3;
                             posicionX = psize_Width - 5;
@@ -713,8 +714,8 @@ namespace AppFirmaCYLARIA
                         posicionY = pY1 + 75;
                         if (posicionY >= psize_Height - 140)
                         {
-                            posicionX = pX1 + 95;
-                            posicionY = 125;
+                            posicionX = pX1 - 95;
+                            posicionY = 200;
                         }
 
                     }
