@@ -96,12 +96,11 @@ namespace AppFirmaCYLARIA
                     if (posPredefinida.Item1 > -1)
                     {
                         // The saved Y is measured from the top, so it is flipped against the page
-                        // height. The box is 85 x 75, which is the stamp size, even though this
-                        // case is a signature; the grid fallback uses 155 x 35.
+                        // height.
                         posicionBean = new PosicionBean(posPredefinida.Item1,
                         size.Height - posPredefinida.Item2,
-                        posPredefinida.Item1 + 85,
-                        size.Height - posPredefinida.Item2 - 75);
+                        posPredefinida.Item1 + 155,
+                        size.Height - posPredefinida.Item2 - 35);
                     }
                     else
                     {
@@ -233,8 +232,8 @@ namespace AppFirmaCYLARIA
                     {
                         posicionBean = new PosicionBean(posPredefinida.Item1,
                         size.Height - posPredefinida.Item2,
-                        posPredefinida.Item1 + 85,
-                        size.Height - posPredefinida.Item2 - 75);
+                        posPredefinida.Item1 + 155,
+                        size.Height - posPredefinida.Item2 - 35);
                     }
                     else
                     {
