@@ -465,6 +465,7 @@ namespace AppFirmaCYLARIA.ViewModel
             // totalFirmas counts the signature fields iText reports for the file.
             ArrayList names = fields.GetSignatureNames();
             filePdfBean.totalFirmas = names.Count;
+            reader.Close();
 
             return filePdfBean;
         }
