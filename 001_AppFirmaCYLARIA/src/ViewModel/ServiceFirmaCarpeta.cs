@@ -588,9 +588,9 @@ namespace AppFirmaCYLARIA.ViewModel
             int tamaño = f.LastIndexOf("\\");
             filePdfBean.rutaFilePdf = f;
             filePdfBean.nameFilePdf = f.Substring(tamaño + 1);
-            filePdfBean.fechaModificacionPdf = info.LastWriteTime.ToString("dd/MM/yyyy HH:mm:ss tt");
+            filePdfBean.fechaModificacionPdf = info.LastWriteTime.ToString("dd/MM/yyyy hh:mm:ss tt");
             filePdfBean.tamañoPdf = convertirByteInKBMB(info.Length);
-            filePdfBean.fechaCreacionPdf = info.CreationTime.ToString("dd/MM/yyyy HH:mm:ss tt");
+            filePdfBean.fechaCreacionPdf = info.CreationTime.ToString("dd/MM/yyyy hh:mm:ss tt");
 
             // The bitmap is encoded into the image's own stream first, so it can be disposed right
             // after.

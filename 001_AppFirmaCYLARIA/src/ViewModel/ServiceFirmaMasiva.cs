@@ -451,11 +451,9 @@ namespace AppFirmaCYLARIA.ViewModel
             int index = f.LastIndexOf(@"\");
             filePdfBean.rutaFilePdf = f;
             filePdfBean.nameFilePdf = f.Substring(index + 1);
-            // The format has both a 24-hour HH and an AM/PM tt, so a time like 14:05 comes out as
-            // "14:05:00 PM".
-            filePdfBean.fechaModificacionPdf = info.LastWriteTime.ToString("dd/MM/yyyy HH:mm:ss tt");
+            filePdfBean.fechaModificacionPdf = info.LastWriteTime.ToString("dd/MM/yyyy hh:mm:ss tt");
             filePdfBean.tamañoPdf = convertirByteInKBMB(info.Length);
-            filePdfBean.fechaCreacionPdf = info.CreationTime.ToString("dd/MM/yyyy HH:mm:ss tt");
+            filePdfBean.fechaCreacionPdf = info.CreationTime.ToString("dd/MM/yyyy hh:mm:ss tt");
             Bitmap bmp = Resources.pdf01;
             ConvertirImagen con = new ConvertirImagen();
             filePdfBean.ImagePdf = con.BipmapToBitmapImage(bmp);
