@@ -615,8 +615,7 @@ namespace AppFirmaCYLARIA.ViewModel
         }
 
         /// <summary>
-        /// Integer division truncates, so 1536 gives "1 KB" and 5767168 gives "5 MB". Sizes above
-        /// Int32.MaxValue make Convert.ToInt32 throw OverflowException.
+        /// Integer division truncates, so 1536 gives "1 KB" and 5767168 gives "5 MB".
         /// </summary>
         public String convertirByteInKBMB(long Byte)
         {
@@ -634,7 +633,7 @@ namespace AppFirmaCYLARIA.ViewModel
             }
             else if (Byte >= 1048576) //megabytes
             {
-                tamaño = (Convert.ToInt32(Byte) / 1048576);
+                tamaño = Convert.ToInt32(Byte / 1048576);
                 msgTamaño = tamaño.ToString() + " MB";
             }
 

@@ -488,9 +488,7 @@ namespace AppFirmaCYLARIA.ViewModel
             }
             else if (Byte >= 1048576)
             {
-                // Convert.ToInt32 throws OverflowException for any size above Int32.MaxValue, so
-                // files of 2 GB or more fail here.
-                nroInInt32 = Convert.ToInt32(Byte) / 1048576;
+                nroInInt32 = Convert.ToInt32(Byte / 1048576);
                 convertirKBMB = nroInInt32.ToString() + " MB";
             }
 
