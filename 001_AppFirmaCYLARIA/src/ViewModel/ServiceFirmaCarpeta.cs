@@ -437,6 +437,7 @@ namespace AppFirmaCYLARIA.ViewModel
         {
             MensajeBean mensaje = new MensajeBean();
             mensaje.Tipo = TipoMensaje.CarpetaOk;
+            WpfProgressBar progressBar = null;
             try
             {
                 string[] files = null;
@@ -467,7 +468,7 @@ namespace AppFirmaCYLARIA.ViewModel
                         listaFilePdfBean = new List<FilePdfBean>();
                         owner.lvListaPdf.Items.Clear();
 
-                        WpfProgressBar progressBar = new WpfProgressBar(files.Length, "Abriendo..");
+                        progressBar = new WpfProgressBar(files.Length, "Abriendo..");
                         progressBar.Owner = owner;
                         progressBar.Show();
                         owner.IsEnabled = false;
@@ -571,6 +572,10 @@ namespace AppFirmaCYLARIA.ViewModel
                 String errorMsg = "Ocurrió un error al abrir carpeta.";
                 mensaje.Descripcion = errorMsg;
                 log.SetMensajeLog("Error: " + errorMsg + err.Message, true);
+                if (progressBar != null)
+                {
+                    progressBar.Close();
+                }
                 owner.IsEnabled = true;
             }
 
