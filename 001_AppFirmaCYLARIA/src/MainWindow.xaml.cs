@@ -594,7 +594,7 @@ namespace AppFirmaCYLARIA
 
         private void Firmar_click(object sender, RoutedEventArgs e)
         {
-            var seEstaPreparadaLaTSL = serviceFirma.tsldoc.activo;
+            var seEstaPreparadaLaTSL = serviceFirma != null && serviceFirma.tsldoc.activo;
             if (!seEstaPreparadaLaTSL)
             {
                 serviceApp.verMensaje("TSL: No se encuentra cargado TSL", this, "Alerta", TipoAlerta.Alerta);
@@ -1738,7 +1738,7 @@ namespace AppFirmaCYLARIA
 
         private void ejecuteFirma(FirmaBean fBean)
         {
-            var seEstaPreparadaLaTSL = serviceFirma.tsldoc.activo;
+            var seEstaPreparadaLaTSL = serviceFirma != null && serviceFirma.tsldoc.activo;
             if (!seEstaPreparadaLaTSL)
             {
                 serviceApp.verMensaje("TSL: No se encuentra cargado TSL", this, "Alerta", TipoAlerta.Alerta);
