@@ -373,7 +373,10 @@ namespace AppFirmaCYLARIA
 
         private void btn_imprimir(object sender, RoutedEventArgs e) {
             // pdfViewer is created only when the document has at least one signature.
-            pdfViewer.imprimirPDF();
+            if (pdfViewer != null)
+            {
+                pdfViewer.imprimirPDF();
+            }
         }
 
         private void lbListFirmasDoc_MouseDoubleClick(object sender, MouseButtonEventArgs e)
