@@ -210,9 +210,9 @@ namespace AppFirmaCYLARIA
                 ArrayListaHeight.Add(pageHeightInt);
             }
 
-            // This takes the size without rotation, while the loop used the rotated size, so a
-            // rotated widest page reports swapped width and height here.
-            iTextSharp.text.Rectangle biggestPage = pdfReader.GetPageSize(biggestWidthPage);
+            // The rotated size, as in the loop, so a rotated widest page keeps its shown width.
+            iTextSharp.text.Rectangle biggestPage = pdfReader.GetPageSizeWithRotation(biggestWidthPage);
+            pdfReader.Close();
             string theBiggestPageWidth    = biggestPage.Width.ToString();
             string theBiggestPageHeight   = biggestPage.Height.ToString();
             int theBiggestPageWidthInt    = Convert.ToInt32(Convert.ToDouble(theBiggestPageWidth));
