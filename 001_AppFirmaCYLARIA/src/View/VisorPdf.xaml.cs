@@ -58,9 +58,9 @@ namespace AppFirmaCYLARIA.View
                 lstHeightPage.Add(sizePosHeight);
             }
 
-            // The widest page's size is reread without rotation, so for a rotated page width and
-            // height appear swapped relative to the comparison.
-            Rectangle pdfPageSize2 = pdfRd.GetPageSize(maxWidthOfPage);
+            // The widest page's size is reread with its rotation, as in the comparison.
+            Rectangle pdfPageSize2 = pdfRd.GetPageSizeWithRotation(maxWidthOfPage);
+            pdfRd.Close();
             string tmpSizeWidth2 = pdfPageSize2.Width.ToString();
             string tmpSizeHeight2 = pdfPageSize2.Height.ToString();
 
