@@ -1372,7 +1372,7 @@ namespace AppFirmaCYLARIA
 
                         PdfReader pdfReader = new PdfReader(filePathPdf);
                         int numeroPaginas = pdfReader.NumberOfPages;
-                        iTextSharp.text.Rectangle rectangle = pdfReader.GetPageSize(1);
+                        iTextSharp.text.Rectangle rectangle = pdfReader.GetPageSizeWithRotation(1);
 
                         string pdfWidth = rectangle.Width.ToString();
                         string pdfHeight = rectangle.Height.ToString();
@@ -1399,6 +1399,7 @@ namespace AppFirmaCYLARIA
                             listaPdfWidth.Add(intWidth);
                             listaPdfHeight.Add(intHeight);
                         }
+                        pdfReader.Close();
 
                         pdfViewer.ListaPdfDimension(listaPdfHeight, listaPdfWidth);
 
