@@ -23,6 +23,7 @@ namespace AppFirmaCYLARIA
         public X509Certificate2Collection x509Certificate2Collection { set; get; }
         public List<CertificadoBean> listCertificadoBean { set; get; }
         public X509Certificate2 certSelected { set; get; }
+        private X509Certificate2 certImportado { set; get; }
         public bool tabImportarCert { set; get; }
         public bool importarCertEsado { set; get; }
         public string pathImportCert { set; get; }
@@ -125,6 +126,7 @@ namespace AppFirmaCYLARIA
             {
                 if (importarCertEsado)
                 {
+                    certSelected = certImportado;
                     this.Close();
                 }
                 else
@@ -203,9 +205,9 @@ namespace AppFirmaCYLARIA
         }
 
         /// <summary>
-        /// Reuses an existing certSelected instance and overwrites its contents with the file. A
-        /// previously chosen installed certificate is replaced. On a wrong password or unreadable
-        /// file, both importarCertEsado and the return value become false.
+        /// Reuses an existing certImportado instance and overwrites its contents with the file;
+        /// certSelected takes it only when Aceptar closes the dialog. On a wrong password or
+        /// unreadable file, both importarCertEsado and the return value become false.
         /// </summary>
         bool importarFileCert(bool verError = true)
         {
@@ -213,15 +215,15 @@ namespace AppFirmaCYLARIA
 
             if (File.Exists(pathImportCert))
             {
-                if (certSelected == null)
+                if (certImportado == null)
                 {
-                    certSelected = new X509Certificate2();
+                    certImportado = new X509Certificate2();
                 }
                 try
                 {
                     // The password comes straight from the PasswordBox. An empty one is passed as
                     // is.
-                    certSelected.Import(pathImportCert, iPass.Password, X509KeyStorageFlags.DefaultKeySet);
+                    certImportado.Import(pathImportCert, iPass.Password, X509KeyStorageFlags.DefaultKeySet);
                     flat = true;
                     importarCertEsado = true;
                 }
@@ -247,9 +249,9 @@ namespace AppFirmaCYLARIA
 
         void setCertImporInfoToView()
         {
-            // Requires certSelected to hold a successfully imported certificate.
+            // Requires certImportado to hold a successfully imported certificate.
             verPanelFirmaImport(true);
-            CertificadoBean cert = serviceParceX509ToCertBean.ParseX509Certificate2ToCertificadoBean(certSelected);
+            CertificadoBean cert = serviceParceX509ToCertBean.ParseX509Certificate2ToCertificadoBean(certImportado);
             lbCNissuer.Text = cert.CN;
             lbIssuer.Text = cert.issuer;
             lbFeValido.Text = cert.validez;
