@@ -186,6 +186,8 @@ namespace AppFirmaCYLARIA
             if (result.ToString() == "OK")
             {
                 pathImportCert = openFileDialog.FileName;
+                // A new file must be imported before Aceptar takes it.
+                importarCertEsado = false;
                 lbFilePathCert.Text = pathImportCert;
                 lbFilePathCert.Visibility = Visibility.Visible;
                 // The password box is enabled only once a file path exists.
