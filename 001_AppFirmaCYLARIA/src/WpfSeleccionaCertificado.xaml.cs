@@ -335,7 +335,8 @@ namespace AppFirmaCYLARIA
 
         /// <summary>
         /// Arrow keys wrap around. Down on the last item goes to index 0, and Up on the first goes
-        /// to the last. Enter is ignored when there are no certificates.
+        /// to the last. The list moves on its own while it has the focus, so they act only when it
+        /// has not. Enter is ignored when there are no certificates.
         /// </summary>
         private void mainWindow_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
@@ -346,7 +347,7 @@ namespace AppFirmaCYLARIA
                 {
                     retornarCert();
                 }
-                if (Key.Down == e.Key)
+                if (Key.Down == e.Key && !lbListCert.IsKeyboardFocusWithin)
                 {
                     // Index of the last item, e.g. 2 for three certificates.
                     var listSize = lbListCert.Items.Count - 1;
@@ -361,7 +362,7 @@ namespace AppFirmaCYLARIA
                         lbListCert.SelectedIndex = 0;
                     }
                 }
-                if (Key.Up == e.Key)
+                if (Key.Up == e.Key && !lbListCert.IsKeyboardFocusWithin)
                 {
                     var listSize = lbListCert.Items.Count - 1;
                     var index = lbListCert.SelectedIndex;
