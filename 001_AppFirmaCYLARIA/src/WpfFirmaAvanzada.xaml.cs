@@ -45,6 +45,8 @@ namespace AppFirmaCYLARIA
         private string filePdf { get; set; }
         private int numPdfPages { get; set; }
         private int currentPdfPage { get; set; }
+        // The page whose image is shown; 0 until one is rendered.
+        private int paginaMostrada { get; set; }
 
         /// <summary>
         /// auxImgPath and auxPdfPath both read serviceUtils.tempFileName on every access. Each is
@@ -200,7 +202,20 @@ namespace AppFirmaCYLARIA
         {
             // The page is rendered at 300 dpi, so wDoc and hDoc are in pixels at that resolution.
             // The xFinal and yFinal values sent back use the same pixel units.
-            crearPdfImagen(page, 300, "");
+            if (!crearPdfImagen(page, 300, ""))
+            {
+                // Without the new image the shown page stays current. On opening there is none,
+                // so the window closes and the caller shows the error.
+                if (paginaMostrada == 0)
+                {
+                    this.Close();
+                    throw new Exception("No se pudo crear la imagen del pdf.");
+                }
+                currentPdfPage = paginaMostrada;
+                this.txtNumPage.Text = currentPdfPage.ToString();
+                return;
+            }
+            paginaMostrada = page;
 
             using (Bitmap bmp = new Bitmap(imagenFirma))
             {
@@ -229,7 +244,7 @@ namespace AppFirmaCYLARIA
             this.pdfImage.Width = wDoc;
         }
 
-        private void crearPdfImagen(int pageNumber,int pDpi = 72, string pPassword = "")
+        private bool crearPdfImagen(int pageNumber,int pDpi = 72, string pPassword = "")
         {
             try{
                 int page = pageNumber;
@@ -284,9 +299,11 @@ namespace AppFirmaCYLARIA
 
                 bitmap.Dispose();
                 pdf.Dispose();
+                return true;
             }catch(Exception ex){
                 log.SetMensajeLog("Error en la creacion de imagen del pdf:"+ex.Message,true);
                 MessageBox.Show(ex.Message);
+                return false;
             }
         }
 
