@@ -348,10 +348,8 @@ namespace AppFirmaCYLARIA
                 int X = (int)p.X;
                 int Y = (int)p.Y;
 
-                // The first two branches use >= and the third uses >. When both coordinates exceed
-                // their limits, the third branch applies. When a coordinate is exactly at its
-                // limit with the other beyond, the check falls through to the final branch, which
-                // also yields the limit values.
+                // When both coordinates reach their limits, the third branch applies, also when
+                // one is exactly at its limit and the other beyond.
                 if (X >= maxMovHorizontal && Y < maxMovVertical)
                 {//INTERSEC MITAD INFERIOR
                     this.rectFirma.Margin = new Thickness(maxMovHorizontal, Y, this.rectFirma.Margin.Right, this.rectFirma.Margin.Bottom);
@@ -364,7 +362,7 @@ namespace AppFirmaCYLARIA
                     this.xFinal = X;
                     this.yFinal = maxMovVertical;
                 }
-                else if (X > maxMovHorizontal && Y > maxMovVertical)
+                else if (X >= maxMovHorizontal && Y >= maxMovVertical)
                 {//INTERSEC DERECHA INFERIOR
                     this.rectFirma.Margin = new Thickness(maxMovHorizontal, maxMovVertical, this.rectFirma.Margin.Right, this.rectFirma.Margin.Bottom);
                     this.xFinal = maxMovHorizontal;
