@@ -2410,7 +2410,7 @@ namespace AppFirmaCYLARIA
         private void lvListaPdf_MouseDoubleClick(object sender, EventArgs e)
         {
 
-            if (listaPDocBeanMasivo.Count != 0)
+            if (listaPDocBeanMasivo.Count != 0 && lvListaPdf.SelectedIndex >= 0)
             {
                 VisorPdf objVisorPdf = new VisorPdf();
                 int vSelectedIndex = lvListaPdf.SelectedIndex;
