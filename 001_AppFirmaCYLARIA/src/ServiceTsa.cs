@@ -180,10 +180,10 @@ namespace AppFirmaCYLARIA
             }
 
             tsaInput.Close();
+            String encoding = webResp.ContentEncoding;
             webResp.Close();
 
             byte[] response = volatileData.ToArray();
-            String encoding = webResp.ContentEncoding;
             if (encoding != null && Util.EqualsIgnoreCase(encoding, "base64"))
             {
                 response = Convert.FromBase64String(Encoding.ASCII.GetString(response));
