@@ -116,7 +116,7 @@ namespace AppFirmaCYLARIA
                             {
                                 log.SetMensajeLog("Firma con respuesta OCSP", false);
                                 ocsp.GetCerts();
-                                if (datosFirmaDocBean.pkcs7.IsRevocationValid())
+                                if (ocsp.Responses[0].GetCertStatus() is Org.BouncyCastle.Ocsp.RevokedStatus)
                                 {
                                     datosFirmaDocBean.estadoOcsp = "OCSP respuesta certificado REVOCADO";
                                 }
