@@ -385,7 +385,10 @@ namespace AppFirmaCYLARIA
             catch (Exception ex)
             {
                 estado = false;
-                mensajeBean.Tipo = TipoMensaje.FirmaCancelar;
+                if (!(ex is FirmaException))
+                {
+                    mensajeBean.Tipo = TipoMensaje.FirmaCancelar;
+                }
                 mensajeBean.Descripcion = ex.Message;
                 log.SetMensajeLog("Error: " + mensajeBean.Descripcion, true);
             }
@@ -1289,6 +1292,9 @@ namespace AppFirmaCYLARIA
             {
                 flag = false;
                 fsPDfFirmado.Close();
+                pdfReader.Close();
+                Borrar_Archivo(datosBean.pdfFirma);
+                throw;
             }
 
             return flag;
