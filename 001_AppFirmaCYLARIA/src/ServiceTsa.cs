@@ -59,7 +59,8 @@ namespace AppFirmaCYLARIA
                 {
                     throw new FirmaException("Error TSA: No se pudo verificar el Certificado de la Autoridad de Sello de Tiempo");
                 }
-                bool tsaValida = true;
+                string mensaje = "";
+                bool tsaValida = tsldoc.IsCertificateOneInTSL(tsaX509Cert, out mensaje);
                 if (!tsaValida)
                 {
                     throw new FirmaException("Error TSA: La Autoridad de Sello de Tiempo no pertence a la TSL");
