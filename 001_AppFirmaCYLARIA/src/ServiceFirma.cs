@@ -240,7 +240,7 @@ namespace AppFirmaCYLARIA
 
                 try
                 {
-                    File.Move(nombre_fir, nombre_fir);
+                    File.Copy(nombre_fir, nombre_ori);
                 }
                 catch (IOException ex)
                 {
