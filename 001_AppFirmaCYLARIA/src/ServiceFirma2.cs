@@ -24,6 +24,8 @@ namespace AppFirmaCYLARIA
         public static void SignHashed()
         {
             X509Certificate2 certificado = GetCertificate();
+            if (certificado == null)
+                return;
             
             var x509CertificateParser = new X509CertificateParser();
             //transform the certificate to a certificate that the iTextSharp library can read
@@ -59,7 +61,7 @@ namespace AppFirmaCYLARIA
 
             X509Chain scChainSC = X509Chain.Create();
             scChainSC.Build(certificado);
-            int estimatedSize = 4000; //aporx 4000 bytes for CMS object without certificates
+            int estimatedSize = 8000; //aporx 4000 bytes for CMS object without certificates and 4000 for the timestamp token
             foreach (X509ChainElement element in scChainSC.ChainElements)
             {
                 estimatedSize += element.Certificate.RawData.Length; //full chain certificates can't be bigger
@@ -94,6 +96,8 @@ namespace AppFirmaCYLARIA
         public static void SignDetached()
         {
             X509Certificate2 certificado = GetCertificate();
+            if (certificado == null)
+                return;
 
             var x509CertificateParser = new X509CertificateParser();
             //transform the certificate to a certificate that the iTextSharp library can read
@@ -218,7 +222,7 @@ namespace AppFirmaCYLARIA
             }
             catch
             {
-                unauthenticatedAttributes = null;
+                throw;
             }
             return unauthenticatedAttributes;
         }
