@@ -490,10 +490,10 @@ namespace AppFirmaCYLARIA
             }
 
             
-            // create a context for the write operation
-            FileStream fsPDfFirmado = new FileStream(datosBean.pdfFirma, FileMode.Create, System.IO.FileAccess.Write);
             // Creamos el objeto del documento con su ruta original.
             PdfReader pdfReader = new PdfReader(datosBean.pdfOrigen);
+            // create a context for the write operation
+            FileStream fsPDfFirmado = new FileStream(datosBean.pdfFirma, FileMode.Create, System.IO.FileAccess.Write);
             // Estampamos el Nuevo pdf desde la ruta original.
             PdfStamper pdfStamper = PdfStamper.CreateSignature(pdfReader, fsPDfFirmado, '\0', null, true);
             // Obtener el objeto de la apariencia de la firma 
@@ -959,10 +959,10 @@ namespace AppFirmaCYLARIA
             }
 
 
-            // create a context for the write operation
-            FileStream fsPDfFirmado = new FileStream(datosBean.pdfFirma, FileMode.Create, System.IO.FileAccess.Write);
             // Creamos el objeto del documento con su ruta original.
             PdfReader pdfReader = new PdfReader(datosBean.pdfOrigen);
+            // create a context for the write operation
+            FileStream fsPDfFirmado = new FileStream(datosBean.pdfFirma, FileMode.Create, System.IO.FileAccess.Write);
             // Estampamos el Nuevo pdf desde la ruta original.
             PdfStamper pdfStamper = PdfStamper.CreateSignature(pdfReader, fsPDfFirmado, '\0', null, true);
             // Obtener el objeto de la apariencia de la firma 

@@ -97,7 +97,7 @@ namespace AppFirmaCYLARIA
             }
             catch
             {
-                unauthAttributes = null;
+                throw;
             }
             return unauthAttributes;
         }
@@ -223,6 +223,7 @@ namespace AppFirmaCYLARIA
             }
             Stream responseStream = new BufferedStream(webResp.GetResponseStream());
             TimeStampResponse timeStampResponse = new TimeStampResponse(responseStream);
+            responseStream.Close();
             timeStampResponse.Validate(timeStampRequest);
             PkiFailureInfo failure = timeStampResponse.GetFailInfo();
             int value = (failure == null) ? 0 : failure.IntValue;
@@ -241,7 +242,6 @@ namespace AppFirmaCYLARIA
             {
                 fechaOrigen = timeStampToken.TimeStampInfo.GenTime.ToLocalTime();
             }
-            responseStream.Close();
             return fechaOrigen;
         }
 

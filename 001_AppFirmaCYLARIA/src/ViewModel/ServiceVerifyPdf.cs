@@ -29,6 +29,7 @@ namespace AppFirmaCYLARIA.ViewModel
                 if (!verify)
                     break;
             }
+            reader.Close();
             return verify;
         }
 
