@@ -200,6 +200,7 @@ namespace AppFirmaCYLARIA
                             }
                             listDatosFirmaDoc.Add(datosFirmaDocBean);
                         }
+                        reader.Close();
                         listDatosFirmaDoc = listDatosFirmaDoc.OrderByDescending(x => x.singDateTime).ToList();
                         log.SetMensajeLog("Se completó la recuperación de las claves públicas del documento", false);
                     }
