@@ -58,14 +58,15 @@ namespace AppFirmaCYLARIA
                     theMessageBytes[i] = (byte)parametros[i];
                 }
 
-                // The first byte stores the length, so parametros must have at most 255
-                // characters. A longer string makes Convert.ToByte throw, and the error is only
-                // logged.
-                accessor.Write(0, Convert.ToByte(parametros.Length));
+                // The first four bytes store the length, so a string of several paths fits as
+                // well; the characters follow from byte 4.
+                accessor.Write(0, parametros.Length);
                 for (int j = 1; j <= parametros.Length; j++)
                 {
-                    accessor.Write(j, theMessageBytes[j - 1]);
+                    accessor.Write(j + 3, theMessageBytes[j - 1]);
                 }
+                accessor.Dispose();
+                mmf.Dispose();
             }
             catch (Exception mmfEx)
             {
@@ -82,12 +83,14 @@ namespace AppFirmaCYLARIA
                 MemoryMappedViewAccessor accessor = mmf.CreateViewAccessor();
                 // Reads the length prefix written by grabarCadenaMMF, then that many single-byte
                 // characters. Any error is logged and an empty string is returned.
-                int theBytesArrayLenght = accessor.ReadByte(0);
+                int theBytesArrayLenght = accessor.ReadInt32(0);
                 byte[] theMessageBytes = new byte[theBytesArrayLenght];
                 for (int i = 1; i <= theBytesArrayLenght; i++)
                 {
-                    theMessageBytes[i - 1] = accessor.ReadByte(i);
+                    theMessageBytes[i - 1] = accessor.ReadByte(i + 3);
                 }
+                accessor.Dispose();
+                mmf.Dispose();
                 for (int i = 0; i < theMessageBytes.Length; i++)
                 {
                     parametros = parametros + (char)theMessageBytes[i];
