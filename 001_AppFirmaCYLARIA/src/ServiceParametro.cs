@@ -54,7 +54,7 @@ namespace AppFirmaCYLARIA
             {
                 string[] listaParam = param.Split(carInicial); // carInicial == '@'
 
-                if (param.Contains("hash"))// es firma masiva.
+                if (param.Contains("hash") && listaParam.Length > 2)// es firma masiva.
                 {
                     correctos = true;
                     firmaMasiva = true;
