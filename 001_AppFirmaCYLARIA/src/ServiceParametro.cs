@@ -319,7 +319,7 @@ namespace AppFirmaCYLARIA
                 #endregion
 
             }
-            catch (IOException)
+            catch (Exception)
             {
 
                 objBean.inNumerar = "0";
