@@ -260,11 +260,11 @@ namespace AppFirmaCYLARIA
             RegistryKey registryKey = localMachine.OpenSubKey(@"SOFTWARE\FirmaCYLARIA");
             if (registryKey != null)
             {
-                installFolderFirmaCylaria = (string)registryKey.GetValue("installPath");
+                installFolderFirmaCylaria = (string)registryKey.GetValue("installPath", AppDomain.CurrentDomain.BaseDirectory);
 
             }
             else
-                installFolderFirmaCylaria = null;
+                installFolderFirmaCylaria = AppDomain.CurrentDomain.BaseDirectory;
         }
 
 
