@@ -289,7 +289,7 @@ namespace AppFirmaCYLARIA
         }
 
         /**
-         * carga un archivo desde la carpeta del usuario.
+         * carga un archivo desde la carpeta cache del usuario.
          */
         public byte[] abrirArchivoChache(String nombreArchivo)
         {
@@ -297,7 +297,7 @@ namespace AppFirmaCYLARIA
 
             try
             {
-                String archivoCache = userFolderPath + nombreArchivo;
+                String archivoCache = userFolderPathCache + nombreArchivo;
 
                 if (File.Exists(archivoCache))
                 {
