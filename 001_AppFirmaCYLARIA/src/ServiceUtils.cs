@@ -388,6 +388,7 @@ namespace AppFirmaCYLARIA
             {
                 listaDocumentosFirmaNumeralFechaInvertido.Add(lineaDirmaNumeralFechaInvertido);
             }
+            archivoFirmaNumeralFechaInvertidoStreamReader.Close();
             return listaDocumentosFirmaNumeralFechaInvertido;
         }
     }
