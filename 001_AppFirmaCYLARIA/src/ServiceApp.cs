@@ -148,6 +148,7 @@ namespace AppFirmaCYLARIA
             try
             {
                 PdfReader readerTest = new PdfReader(file);
+                readerTest.Close();
                 IsOk = true;
             }
             catch
