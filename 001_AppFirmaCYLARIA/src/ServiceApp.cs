@@ -128,7 +128,7 @@ namespace AppFirmaCYLARIA
         public bool tieneExtencionPDF(string fileName)
         {
             bool IsOk = false;
-            string patternPdf = @"^(.*)(.(p|P)(d|D)(f|F))$";
+            string patternPdf = @"^(.*)(\.(p|P)(d|D)(f|F))$";
             System.Text.RegularExpressions.Regex rg = new System.Text.RegularExpressions.Regex(patternPdf);
             bool matchPdf = rg.IsMatch(fileName);
             if (matchPdf == true)
