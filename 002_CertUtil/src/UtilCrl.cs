@@ -321,9 +321,11 @@ namespace CertUtil
                 X509CrlParser crlpar = new X509CrlParser();
                 x509Crl = crlpar.ReadCrl(result);
 
-                // Si no hay error verificamos con la cert del emisor
+                // Si no hay error verificamos con la cert del emisor; sin ella la CRL no es valida
                 if (pubKeyIssuer != null)
                     x509Crl.Verify(pubKeyIssuer);
+                else
+                    throw new CryptographicException("No se encontro el emisor de la CRL");
 
                 DateTime dq = x509Crl.NextUpdate.Value;
                 if (dq < DateTime.Now)
