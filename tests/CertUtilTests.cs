@@ -89,6 +89,20 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void IsCertificatesInCrl_FindsARevokedIssuerInTheChain()
+        {
+            var intermediaKeys = pki.NewKeys();
+            X509Certificate intermedia = Emitir("CN=Intermedia Revocada", intermediaKeys, pki.CaCert, pki.CaKeys, true, "ca-intermedias.crl", null, "ca.cer");
+            X509Certificate cert = Emitir("CN=Firmante de Intermedia", pki.NewKeys(), intermedia, intermediaKeys, false, "intermedia.crl", null, "intermedia.cer");
+            pki.Put("intermedia.cer", intermedia.GetEncoded());
+            PonerCrl("ca-intermedias.crl", pki.CaCert, pki.CaKeys, intermedia.SerialNumber);
+            PonerCrl("intermedia.crl", intermedia, intermediaKeys);
+            string mensaje;
+            Assert.True(new UtilCrl(Pki.TempFolder()).IsCertificatesInCrl(Pki.ToX509(cert), out mensaje));
+            Assert.Equal("Certificado Revocado", mensaje);
+        }
+
+        [Fact]
         public void Consultar_AsksTheResponderOfTheCertificate()
         {
             Assert.Equal(OcspStatus.Correcto, new UtilOcsp().Consultar(pki.Good));

@@ -51,7 +51,8 @@ namespace CertUtil
                     X509Certificate2 certi = el.Certificate;
                     result = IsCertificateInCrl(certi, out revocado);
                     mensaje = revocado;
-                    break;
+                    if (result)
+                        break;
                 }
             }
             catch
