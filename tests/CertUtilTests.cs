@@ -110,6 +110,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void Consultar_TakesNoAnswerPastItsNextUpdate()
+        {
+            X509Certificate cert = Emitir("CN=Firmante OCSP Vencida", pki.NewKeys(), pki.CaCert, pki.CaKeys, false, "ca.crl", "ocsp-vencida", "ca.cer");
+            var basic = new BasicOcspRespGenerator(pki.CaKeys.Public);
+            basic.AddResponse(new CertificateID(CertificateID.HashSha1, pki.CaCert, cert.SerialNumber), CertificateStatus.Good,
+                DateTime.UtcNow.AddDays(-2), DateTime.UtcNow.AddDays(-1), null);
+            BasicOcspResp resp = basic.Generate("SHA256WITHRSA", pki.CaKeys.Private, new[] { pki.CaCert }, DateTime.UtcNow.AddDays(-2));
+            pki.Put("ocsp-vencida", new OCSPRespGenerator().Generate(OCSPRespGenerator.Successful, resp).GetEncoded());
+            Assert.Equal(OcspStatus.Error, new UtilOcsp().Consultar(Pki.ToX509(cert)));
+        }
+
+        [Fact]
         public void ObtenerRespuesta_ReturnsTheResponderAnswerForTheSignature()
         {
             OcspStatus status = OcspStatus.Error;

@@ -214,6 +214,8 @@ namespace CertUtil
                     {
                         SingleResp resp = or.Responses[0];
                         ValidateCertificateId(issuerCert, eeCert, resp.GetCertID());
+                        ValidateThisUpdate(resp);
+                        ValidateNextUpdate(resp);
                         object certificateStatus =
                        resp.GetCertStatus();
                         if (certificateStatus == CertificateStatus.Good)
@@ -286,7 +288,7 @@ namespace CertUtil
         private void ValidateNextUpdate(SingleResp resp)
         {
             if (resp.NextUpdate != null
-                            && resp.NextUpdate.Value <= DateTime.Now)
+                            && resp.NextUpdate.Value <= DateTime.UtcNow)
             {
                 throw new Exception("Inválido fecha próxima actualización.");
             }
@@ -295,7 +297,7 @@ namespace CertUtil
         private void ValidateThisUpdate(SingleResp resp)
         {
             if (Math.Abs(resp.ThisUpdate.Ticks
-                            - DateTime.Now.Ticks) > MaxClockSkew)
+                            - DateTime.UtcNow.Ticks) > MaxClockSkew * TimeSpan.TicksPerMillisecond)
             {
                 throw new Exception("Max clock skew reached.");
             }
