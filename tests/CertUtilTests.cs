@@ -141,5 +141,13 @@ namespace Security.Tests
             Assert.False(CertUtilService.CheckCertificateExpired(pki.Good, out mensaje));
             Assert.Equal("NO", mensaje);
         }
+
+        [Fact]
+        public void GetAuthorityKey_GivesTheSubjectKeyOfTheIssuer()
+        {
+            X509Certificate cert = Emitir("CN=Firmante con Clave de Autoridad", pki.NewKeys(), pki.CaCert, pki.CaKeys, false, null, null, null);
+            Assert.NotNull(CertUtilService.GetSubjectKey(Pki.ToX509(pki.CaCert)));
+            Assert.Equal(CertUtilService.GetSubjectKey(Pki.ToX509(pki.CaCert)), CertUtilService.GetAuthorityKey(Pki.ToX509(cert)));
+        }
     }
 }

@@ -38,8 +38,8 @@ namespace CertUtil
         {
             try
             {
-                X509SubjectKeyIdentifierExtension ext = (X509SubjectKeyIdentifierExtension)extension;
-                return ext.SubjectKeyIdentifier;
+                Org.BouncyCastle.Asn1.X509.AuthorityKeyIdentifier ext = Org.BouncyCastle.Asn1.X509.AuthorityKeyIdentifier.GetInstance(Org.BouncyCastle.Asn1.Asn1Object.FromByteArray(extension.RawData));
+                return Org.BouncyCastle.Utilities.Encoders.Hex.ToHexString(ext.GetKeyIdentifier()).ToUpper();
             }
             catch
             {
