@@ -120,17 +120,19 @@ namespace CertUtil
             Stream outp = httpWebRequest.GetRequestStream();
             outp.Write(data, 0, data.Length);
             outp.Close();
-            HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
-
-            if (httpWebResponse.StatusCode != HttpStatusCode.OK)
+            using (HttpWebResponse httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse())
             {
-                throw new Exception("No se puede Acceder a OCSP:" + (int)httpWebResponse.StatusCode);
 
+                if (httpWebResponse.StatusCode != HttpStatusCode.OK)
+                {
+                    throw new Exception("No se puede Acceder a OCSP:" + (int)httpWebResponse.StatusCode);
+
+                }
+                Stream stream = httpWebResponse.GetResponseStream();
+                byte[] respBytes = ToByteArray(stream);
+                stream.Close();
+                return respBytes;
             }
-            Stream stream = httpWebResponse.GetResponseStream();
-            byte[] respBytes = ToByteArray(stream);
-            stream.Close();
-            return respBytes;
         }
 
         public byte[] ToByteArray(Stream stream)
