@@ -329,7 +329,7 @@ namespace CertUtil
                     throw new CryptographicException("No se encontro el emisor de la CRL");
 
                 DateTime dq = x509Crl.NextUpdate.Value;
-                if (dq < DateTime.Now)
+                if (dq < DateTime.UtcNow)
                 {
                     if (validate)
                     {
