@@ -55,12 +55,18 @@ namespace Security.Tests
             Expired = ToX509(Issue("CN=Firmante Caducado", NewKeys(), CaKeys, DateTime.UtcNow.AddDays(-1), false));
             revoked.Add(new BigInteger(Revoked.SerialNumber, 16));
 
+            PutCrl("ca.crl", CaCert, CaKeys, revoked[0]);
+        }
+
+        public void PutCrl(string path, X509Certificate issuer, AsymmetricCipherKeyPair issuerKeys, params BigInteger[] revokedSerials)
+        {
             var crl = new X509V2CrlGenerator();
-            crl.SetIssuerDN(CaCert.SubjectDN);
+            crl.SetIssuerDN(issuer.SubjectDN);
             crl.SetThisUpdate(DateTime.UtcNow.AddMinutes(-5));
             crl.SetNextUpdate(DateTime.UtcNow.AddDays(1));
-            crl.AddCrlEntry(revoked[0], DateTime.UtcNow.AddMinutes(-5), CrlReason.KeyCompromise);
-            Put("ca.crl", crl.Generate(new Asn1SignatureFactory("SHA256WITHRSA", CaKeys.Private)).GetEncoded());
+            foreach (BigInteger revokedSerial in revokedSerials)
+                crl.AddCrlEntry(revokedSerial, DateTime.UtcNow.AddMinutes(-5), CrlReason.KeyCompromise);
+            Put(path, crl.Generate(new Asn1SignatureFactory("SHA256WITHRSA", issuerKeys.Private)).GetEncoded());
         }
 
         public AsymmetricCipherKeyPair NewKeys()
@@ -75,13 +81,16 @@ namespace Security.Tests
             return new X509Certificate2(cert.GetEncoded());
         }
 
-        /// <summary>Self-signed when issuerKeys is null; otherwise issued by this CA with its CRL and OCSP on the local server.</summary>
-        public X509Certificate Issue(string subject, AsymmetricCipherKeyPair keys, AsymmetricCipherKeyPair issuerKeys, DateTime notAfter, bool ca)
+        /// <summary>Self-signed when issuerKeys is null; otherwise issued by issuer (this CA when null), with its CRL, OCSP and
+        /// issuer certificate at these paths of the local server (a null path is left out).</summary>
+        public X509Certificate Issue(string subject, AsymmetricCipherKeyPair keys, AsymmetricCipherKeyPair issuerKeys, DateTime notAfter, bool ca,
+            X509Certificate issuer = null, string crl = "ca.crl", string ocsp = "ocsp", string caIssuers = "ca.cer")
         {
+            issuer = issuer ?? CaCert;
             var gen = new X509V3CertificateGenerator();
             gen.SetSerialNumber(BigInteger.ValueOf(Interlocked.Increment(ref serial)));
             gen.SetSubjectDN(new X509Name(subject));
-            gen.SetIssuerDN(issuerKeys == null ? new X509Name(subject) : CaCert.SubjectDN);
+            gen.SetIssuerDN(issuerKeys == null ? new X509Name(subject) : issuer.SubjectDN);
             gen.SetNotBefore(DateTime.UtcNow.AddDays(-2));
             gen.SetNotAfter(notAfter);
             gen.SetPublicKey(keys.Public);
@@ -90,12 +99,17 @@ namespace Security.Tests
             gen.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(ca ? KeyUsage.KeyCertSign | KeyUsage.CrlSign : KeyUsage.DigitalSignature | KeyUsage.NonRepudiation));
             if (issuerKeys != null)
             {
-                var uri = new GeneralName(GeneralName.UniformResourceIdentifier, BaseUrl + "ca.crl");
-                gen.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(new[] {
-                    new DistributionPoint(new DistributionPointName(new GeneralNames(uri)), null, null) }));
-                gen.AddExtension(X509Extensions.AuthorityInfoAccess, false, new DerSequence(
-                    new AccessDescription(AccessDescription.IdADOcsp, new GeneralName(GeneralName.UniformResourceIdentifier, BaseUrl + "ocsp")),
-                    new AccessDescription(AccessDescription.IdADCAIssuers, new GeneralName(GeneralName.UniformResourceIdentifier, BaseUrl + "ca.cer"))));
+                gen.AddExtension(X509Extensions.AuthorityKeyIdentifier, false, new AuthorityKeyIdentifierStructure(issuer));
+                if (crl != null)
+                    gen.AddExtension(X509Extensions.CrlDistributionPoints, false, new CrlDistPoint(new[] { new DistributionPoint(
+                        new DistributionPointName(new GeneralNames(new GeneralName(GeneralName.UniformResourceIdentifier, BaseUrl + crl))), null, null) }));
+                var aia = new Asn1EncodableVector();
+                if (ocsp != null)
+                    aia.Add(new AccessDescription(AccessDescription.IdADOcsp, new GeneralName(GeneralName.UniformResourceIdentifier, BaseUrl + ocsp)));
+                if (caIssuers != null)
+                    aia.Add(new AccessDescription(AccessDescription.IdADCAIssuers, new GeneralName(GeneralName.UniformResourceIdentifier, BaseUrl + caIssuers)));
+                if (aia.Count > 0)
+                    gen.AddExtension(X509Extensions.AuthorityInfoAccess, false, new DerSequence(aia));
             }
             return gen.Generate(new Asn1SignatureFactory("SHA256WITHRSA", (issuerKeys ?? keys).Private));
         }
