@@ -203,7 +203,7 @@ namespace UpdateFirmaCYLARIA
             if (!string.IsNullOrEmpty(publicPath))
             {
                 String destinationDir = updateFirmaMaster.updateFirmaBean.PATH_FILE_XML_VERSION;
-                this.progressBar1.Value = 0;
+                this.progressBar.Value = 0;
                 Mensaje("Inicio de descarga del archivo versión.");
                 descargarArchivo(publicPath, destinationDir, descargaCompletaVersionXml);
             }
@@ -405,7 +405,7 @@ namespace UpdateFirmaCYLARIA
         {
             string publicPath = updateFirmaMaster.updateFirmaBean.URL_SERVIDOR_FIRMA_CYLARIA_ZIP;
             String destinationDir = updateFirmaMaster.updateFirmaBean.PATH_FILE_ZIP_UPDATE;
-            this.progressBar1.Value = 0;
+            this.progressBar.Value = 0;
             Mensaje("Inicio de descarga, para los archivos de actualización.");
             descargarArchivo(publicPath, destinationDir, descargaCompletaFirmaCylariaZip);
         }
@@ -486,7 +486,7 @@ namespace UpdateFirmaCYLARIA
         {
             string publicPath = updateFirmaMaster.updateFirmaBean.URL_SERVIDOR_CONFIG_XML;
             String destinationDir = updateFirmaMaster.updateFirmaBean.PATH_FILE_XML_CONFIGURACION_DESCARGADA;
-            this.progressBar1.Value = 0;
+            this.progressBar.Value = 0;
             Mensaje("Inicio descarga del archivo de configuración.");
             descargarArchivo(publicPath, destinationDir, descargaCompletaConfiguracionXml);
         }
@@ -548,12 +548,12 @@ namespace UpdateFirmaCYLARIA
             double recibido = double.Parse(e.BytesReceived.ToString());
             double total = double.Parse(e.TotalBytesToReceive.ToString());
             double porcentaje = recibido / total * 100;
-            progressBar1.Value = int.Parse(Math.Truncate(porcentaje).ToString());
+            progressBar.Value = int.Parse(Math.Truncate(porcentaje).ToString());
         }
 
         private void progressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
-            progressBar1.Value = e.ProgressPercentage;
+            progressBar.Value = e.ProgressPercentage;
             labelPerc.Content = e.ProgressPercentage.ToString() + "%";
             labelDownloaded.Content = String.Format("{0} MB's / {1} MB's",
                 (e.BytesReceived / 1024d / 1024d).ToString("0.00"),
