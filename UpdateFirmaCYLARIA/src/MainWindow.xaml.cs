@@ -202,10 +202,10 @@ namespace UpdateFirmaCYLARIA
 
             if (!string.IsNullOrEmpty(publicPath))
             {
-                String destinationDir = updateFirmaMaster.updateFirmaBean.PATH_FILE_XML_VERSION;
+                String destinationPath = updateFirmaMaster.updateFirmaBean.PATH_FILE_XML_VERSION;
                 this.progressBar.Value = 0;
                 Mensaje("Inicio de descarga del archivo versión.");
-                descargarArchivo(publicPath, destinationDir, descargaCompletaVersionXml);
+                descargarArchivo(publicPath, destinationPath, descargaCompletaVersionXml);
             }
             else
             {
@@ -404,10 +404,10 @@ namespace UpdateFirmaCYLARIA
         private void actualizarFirmaCYLARIA()
         {
             string publicPath = updateFirmaMaster.updateFirmaBean.URL_SERVIDOR_FIRMA_CYLARIA_ZIP;
-            String destinationDir = updateFirmaMaster.updateFirmaBean.PATH_FILE_ZIP_UPDATE;
+            String destinationPath = updateFirmaMaster.updateFirmaBean.PATH_FILE_ZIP_UPDATE;
             this.progressBar.Value = 0;
             Mensaje("Inicio de descarga, para los archivos de actualización.");
-            descargarArchivo(publicPath, destinationDir, descargaCompletaFirmaCylariaZip);
+            descargarArchivo(publicPath, destinationPath, descargaCompletaFirmaCylariaZip);
         }
 
         private void descargaCompletaFirmaCylariaZip(Object sender, AsyncCompletedEventArgs e)
@@ -485,10 +485,10 @@ namespace UpdateFirmaCYLARIA
         private void actualizarConfiguracion()
         {
             string publicPath = updateFirmaMaster.updateFirmaBean.URL_SERVIDOR_CONFIG_XML;
-            String destinationDir = updateFirmaMaster.updateFirmaBean.PATH_FILE_XML_CONFIGURACION_DESCARGADA;
+            String destinationPath = updateFirmaMaster.updateFirmaBean.PATH_FILE_XML_CONFIGURACION_DESCARGADA;
             this.progressBar.Value = 0;
             Mensaje("Inicio descarga del archivo de configuración.");
-            descargarArchivo(publicPath, destinationDir, descargaCompletaConfiguracionXml);
+            descargarArchivo(publicPath, destinationPath, descargaCompletaConfiguracionXml);
         }
 
         private void descargaCompletaConfiguracionXml(Object sender, AsyncCompletedEventArgs e)
