@@ -75,7 +75,7 @@ namespace UpdateFirmaCYLARIA
             catch (Exception ex)
             {
                 Mensaje("Error en el actualizador:" + ex.Message, true);
-                esModoSilencioso();
+                salirSiModoSilencioso();
             }
         }
 
@@ -111,21 +111,21 @@ namespace UpdateFirmaCYLARIA
             if (!updateFirmaMaster.optenerRutaDeActualizacion(Environment.GetCommandLineArgs()[1]))
             {
                 Mensaje("Error al optener la ruta de actualización del argumento", true);
-                esModoSilencioso();
+                salirSiModoSilencioso();
                 return;
             }
 
             if (!updateFirmaMaster.softwareFirmaEstaInstalado())
             {
                 Mensaje("No esta instalado el software de Firma", true);
-                esModoSilencioso();
+                salirSiModoSilencioso();
                 return;
             }
              
             if (!updateFirmaMaster.crearOcorregirArchivosDeConfiguracion())
             {
                 Mensaje("No se pudo escribir en los registros de windows", true);
-                esModoSilencioso();
+                salirSiModoSilencioso();
                 return;
             }
             descargarXMLInformacionVersionAplicativo();
@@ -210,7 +210,7 @@ namespace UpdateFirmaCYLARIA
             else
             {
                 Mensaje("Error con la Url de descarga", true);
-                esModoSilencioso();
+                salirSiModoSilencioso();
             }
         }
 
@@ -245,7 +245,7 @@ namespace UpdateFirmaCYLARIA
             {
                 myException = ex;
                 Mensaje("Error al descargar el archivo:" + url + " "+ex.Message, true);
-                esModoSilencioso();
+                salirSiModoSilencioso();
             }
             finally
             {
@@ -290,7 +290,7 @@ namespace UpdateFirmaCYLARIA
                                 else
                                 {
                                     Mensaje("No se pudo cerrar el Software de Firma CYLARIA.", true);
-                                    esModoSilencioso();
+                                    salirSiModoSilencioso();
                                 }
                             }
                             else
@@ -339,24 +339,24 @@ namespace UpdateFirmaCYLARIA
                     else
                     {
                         Mensaje("Cuenta con la última versión, no existe una actualización disponible.");
-                        esModoSilencioso();
+                        salirSiModoSilencioso();
                     }
                 }
                 else
                 {
                     Mensaje("No se descargo correctamente el archivo de versión del aplicativo", true);
-                    esModoSilencioso();
+                    salirSiModoSilencioso();
                 }
             }
             catch (Exception ex)
             {
                 Mensaje(ex.Message, true);
-                esModoSilencioso();
+                salirSiModoSilencioso();
             }
 
         }
 
-        private void esModoSilencioso() {
+        private void salirSiModoSilencioso() {
             if (updateFirmaMaster.actualizacionModoSilencioso && descargasPendientes == 0) {
                 salirSistema();
             }
@@ -365,7 +365,7 @@ namespace UpdateFirmaCYLARIA
         private void descargaAtendida(object sender, AsyncCompletedEventArgs e)
         {
             descargasPendientes--;
-            esModoSilencioso();
+            salirSiModoSilencioso();
         }
 
         private void inicioActualizacion() {
@@ -390,13 +390,13 @@ namespace UpdateFirmaCYLARIA
                 {
                     Mensaje("Cuenta con la última versión,no hay actualizaciones disponibles.");
                 }
-                esModoSilencioso();
+                salirSiModoSilencioso();
                 return;
             }
             catch (Exception ex)
             {
                 Mensaje(ex.Message, true);
-                esModoSilencioso();
+                salirSiModoSilencioso();
                 return;
             }
         }
@@ -469,7 +469,7 @@ namespace UpdateFirmaCYLARIA
             {
                 Mensaje(EX.Message);
                 resultado = false;
-                esModoSilencioso();
+                salirSiModoSilencioso();
             }
             return resultado;
         }
