@@ -220,9 +220,9 @@ namespace UpdateFirmaCYLARIA
          */
         private void descargarArchivo(string url, string dest, AsyncCompletedEventHandler funComplete, int timeOut = 5000, int numIntentos = 1)
         {
-            var myWebResponse = (WebResponse)null;
-            var myWebRequest = (WebRequest)null;
-            var myException = (Exception)null;
+            WebResponse myWebResponse = null;
+            WebRequest myWebRequest = null;
+            Exception myException = null;
             try
             {
                 using (WebClient cliente = new WebClient())
