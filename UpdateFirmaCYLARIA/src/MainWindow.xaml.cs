@@ -567,9 +567,9 @@ namespace UpdateFirmaCYLARIA
 
         public static int CompareVersions(string strA, string strB)
         {
-            Version versionA = new Version((strA).Replace(",", "."));
-            Version versionB = new Version((strB).Replace(",", "."));
-            return (versionA).CompareTo(versionB);
+            Version versionA = new Version(strA.Replace(",", "."));
+            Version versionB = new Version(strB.Replace(",", "."));
+            return versionA.CompareTo(versionB);
         }
 
         /// <summary>
