@@ -32,7 +32,7 @@ namespace UpdateFirmaCYLARIA
         public MainWindow()
         {
             updateFirmaMaster = new UpdateFirmaMaster();
-            updateFirmaMaster.passMensaje = RecibeMensajeVersionFirmaMaster;
+            updateFirmaMaster.passMensaje = RecibeMensajeUpdateFirmaMaster;
             InitializeComponent();
             iniciarSoftwareActualizacion();
             verVersionSoftware();
@@ -47,7 +47,7 @@ namespace UpdateFirmaCYLARIA
 
         }
 
-        private void RecibeMensajeVersionFirmaMaster(Object sender)
+        private void RecibeMensajeUpdateFirmaMaster(Object sender)
         {
             LogBean mensaje = (LogBean)sender;
             updateFirmaMaster.logList.Add(mensaje);
