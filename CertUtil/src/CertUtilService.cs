@@ -127,17 +127,12 @@ namespace CertUtil
 
         public static Org.BouncyCastle.X509.X509Certificate getX509Certificate(X509Certificate2 certificate)
         {
-            Org.BouncyCastle.X509.X509Certificate tmpXc509 = null;
-            tmpXc509 = DotNetUtilities.FromX509Certificate(certificate);
-
-            return tmpXc509;
+            return DotNetUtilities.FromX509Certificate(certificate);
         }
 
         public static X509Certificate2 getX509CertificateFromBouncyCastle(Org.BouncyCastle.X509.X509Certificate certificate)
         {
-            X509Certificate2 tmpX509 = new X509Certificate2(DotNetUtilities.ToX509Certificate(certificate));
-
-            return tmpX509;
+            return new X509Certificate2(DotNetUtilities.ToX509Certificate(certificate));
         }
     }
 }

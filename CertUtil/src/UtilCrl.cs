@@ -48,8 +48,7 @@ namespace CertUtil
 
                 foreach (X509ChainElement el in chain.ChainElements)
                 {
-                    X509Certificate2 certi = el.Certificate;
-                    result = IsCertificateInCrl(certi, out revocado);
+                    result = IsCertificateInCrl(el.Certificate, out revocado);
                     mensaje = revocado;
                     if (result)
                         break;
@@ -173,9 +172,7 @@ namespace CertUtil
 
                 int indexOf = extensionString.IndexOf("http");
                 int inLast = extensionString.IndexOf(".crl") + 4;
-                string url = extensionString.Substring(indexOf, inLast - indexOf);
-
-                return url;
+                return extensionString.Substring(indexOf, inLast - indexOf);
             }
             catch
             {
