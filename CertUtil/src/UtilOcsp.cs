@@ -190,7 +190,7 @@ namespace CertUtil
                 return null;
             }
 
-            Asn1OctetString bytes = (Asn1OctetString)cert.GetExtensionValue(new DerObjectIdentifier(oid));
+            Asn1OctetString bytes = cert.GetExtensionValue(new DerObjectIdentifier(oid));
 
             if (bytes == null)
             {

@@ -46,7 +46,7 @@ namespace UrlUtil
             {
                 string serverProxy = myWebProxy.GetProxy(request.RequestUri)?.ToString();
                 myWebProxy = WebRequest.GetSystemWebProxy();
-                myWebProxy.Credentials = (ICredentials)(NetworkCredential)CredentialCache.DefaultCredentials;
+                myWebProxy.Credentials = CredentialCache.DefaultCredentials;
                 request.UseDefaultCredentials = true;
                 request.Proxy = myWebProxy;
 
