@@ -325,8 +325,8 @@ namespace CertUtil
                 else
                     throw new CryptographicException("No se encontro el emisor de la CRL");
 
-                DateTime dq = x509Crl.NextUpdate.Value;
-                if (dq < DateTime.UtcNow)
+                DateTime nextUpdate = x509Crl.NextUpdate.Value;
+                if (nextUpdate < DateTime.UtcNow)
                 {
                     if (validate)
                     {
