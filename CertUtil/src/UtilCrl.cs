@@ -67,7 +67,7 @@ namespace CertUtil
         {
 
             bool result = false;
-            Org.BouncyCastle.X509.X509Certificate tmpXc509 = null;
+            Org.BouncyCastle.X509.X509Certificate issuerCert = null;
             Org.BouncyCastle.X509.X509Crl crl = null;
 
             try
@@ -83,10 +83,10 @@ namespace CertUtil
                     foreach (string CrlUrl in lstCrl)
                     {
                         AsymmetricKeyParameter pk = null;
-                        tmpXc509 = this.getCertificateFromIssuer(cert);
+                        issuerCert = this.getCertificateFromIssuer(cert);
 
-                        if (tmpXc509 != null)
-                            pk = tmpXc509.GetPublicKey();
+                        if (issuerCert != null)
+                            pk = issuerCert.GetPublicKey();
 
                         System.Uri crldpUri = new System.Uri(CrlUrl);
 
@@ -351,7 +351,7 @@ namespace CertUtil
         public Org.BouncyCastle.X509.X509Certificate getCertificateFromIssuer(X509Certificate2 certificate)
         {
             X509Certificate2 issuerCert = null;
-            Org.BouncyCastle.X509.X509Certificate tmpXc509 = null;
+            Org.BouncyCastle.X509.X509Certificate bouncyIssuerCert = null;
             X509Chain chain = X509Chain.Create();
             chain.Build(certificate);
 
@@ -360,11 +360,11 @@ namespace CertUtil
                 if (el.Certificate.Subject == certificate.Issuer)
                 {
                     issuerCert = el.Certificate;
-                    tmpXc509 = DotNetUtilities.FromX509Certificate(issuerCert);
+                    bouncyIssuerCert = DotNetUtilities.FromX509Certificate(issuerCert);
                     break;
                 }
             }
-            return tmpXc509;
+            return bouncyIssuerCert;
         }
     }
 }
