@@ -449,7 +449,6 @@ namespace TslUtil
                     {
                         if (keyInfoData.Certificates.Count > 0)
                         {
-                            certificate = new X509Certificate2();
                             certificate = (X509Certificate2)keyInfoData.Certificates[0];
                         }
                     }
@@ -576,7 +575,6 @@ namespace TslUtil
                     {
                         if (certRoot.Thumbprint == item.Thumbprint)
                         {
-                            ret = new TslStruct();
                             ret = item;
                             break;
                         }
