@@ -1320,7 +1320,7 @@ namespace AppFirmaCYLARIA
                 WpfComputeSignatureModal wpfComputeSignatureModal = new WpfComputeSignatureModal(msg, signerCert, detached, serviceTSA, log);
                 wpfComputeSignatureModal.Owner = owner;
                 wpfComputeSignatureModal.ShowDialog();
-                signedBytes = wpfComputeSignatureModal.bb;
+                signedBytes = wpfComputeSignatureModal.signedBytes;
                 
             }
             else

@@ -35,7 +35,7 @@ namespace AppFirmaCYLARIA.View
         private ServiceTsa serviceTSA;
         private Log log;
 
-        public byte[] bb;
+        public byte[] signedBytes;
 
 
         public WpfComputeSignatureModal(byte[] msg, X509Certificate2 signerCert, bool detached, ServiceTsa serviceTSA, Log log)
@@ -51,9 +51,9 @@ namespace AppFirmaCYLARIA.View
         private void Window_ContentRendered2(object sender, EventArgs e)
         {
             // The signing runs once the window has finished drawing, so the dialog is on screen
-            // while the certificate key is used; the caller reads the bytes from bb after the
+            // while the certificate key is used; the caller reads the bytes from signedBytes after the
             // dialog closes.
-            bb = FirmarContenido_Modal(msg, signerCert, detached, serviceTSA, log);
+            signedBytes = FirmarContenido_Modal(msg, signerCert, detached, serviceTSA, log);
         }
 
         public byte[] FirmarContenido_Modal(byte[] msg, X509Certificate2 signerCert, bool detached, ServiceTsa serviceTSA, Log log)
@@ -115,7 +115,7 @@ namespace AppFirmaCYLARIA.View
             {
                 log.SetMensajeLog(ex.Message, false);
                 // A one-byte array marks failure, so callers can tell it apart from null, which is
-                // what bb holds if signing never ran.
+                // what signedBytes holds if signing never ran.
                 result = new byte[1];
                 this.Close();
             }
