@@ -25,7 +25,7 @@ namespace AppFirmaCYLARIA
             InitializeComponent();
         }
         
-        private void Window_Loaded_1(object sender, RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             lblUrlTsl.Content = tslXml.UrlTsl;
             lblSubject.Content = tslXml.Subject;

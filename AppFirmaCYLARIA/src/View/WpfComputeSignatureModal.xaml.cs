@@ -48,7 +48,7 @@ namespace AppFirmaCYLARIA.View
             this.log = log;
         }
 
-        private void Window_ContentRendered2(object sender, EventArgs e)
+        private void Window_ContentRendered(object sender, EventArgs e)
         {
             // The signing runs once the window has finished drawing, so the dialog is on screen
             // while the certificate key is used; the caller reads the bytes from signedBytes after the
