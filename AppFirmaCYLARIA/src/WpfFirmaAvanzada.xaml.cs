@@ -135,9 +135,9 @@ namespace AppFirmaCYLARIA
             comienza();
         }
 
-        public void m(string m)
+        public void mostrarMensaje(string mensaje)
         {
-            MessageBox.Show(m);
+            MessageBox.Show(mensaje);
         }
 
         private void configuraAreaFirma(int pWFirma, int pHFirma)
