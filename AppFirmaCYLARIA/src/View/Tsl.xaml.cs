@@ -51,12 +51,12 @@ namespace AppFirmaCYLARIA.View
             // bound throws.
             dgTsl.ItemsSource = null;
             dgTsl.Items.Clear();
-            TslBean oper = new TslBean();
-            oper.Id = "nuevoItemID";
-            oper.Nombre = "";
+            TslBean itemTsl = new TslBean();
+            itemTsl.Id = "nuevoItemID";
+            itemTsl.Nombre = "";
             // The blank row is added to dc.ListTsl itself, so it persists in that list across
             // refreshes.
-            dc.ListTsl.Add(oper);
+            dc.ListTsl.Add(itemTsl);
             dgTsl.ItemsSource = dc.ListTsl;
         }
 
