@@ -26,7 +26,7 @@ namespace AppFirmaCYLARIA.View
         private void btnNuevo_Crl_Click(object sender, RoutedEventArgs e)
         {
             int ultimoIndex = dgCrl.Items.Count;
-            invocar();
+            agregarItemNuevo();
             dgCrl.SelectedIndex = ultimoIndex;
             System.Windows.MessageBox.Show("index: " + ultimoIndex);
             dgCrl.CurrentCell = new DataGridCellInfo(dgCrl.Items[ultimoIndex], dgCrl.Columns[0]);
@@ -35,7 +35,7 @@ namespace AppFirmaCYLARIA.View
             btnEliminar_Crl.IsEnabled = false;
         }
 
-        public void invocar()
+        public void agregarItemNuevo()
         {
             dgCrl.ItemsSource = null;
             dgCrl.Items.Clear();

@@ -30,8 +30,8 @@ namespace AppFirmaCYLARIA.View
         private void btnNuevo_Tsl_Click(object sender, RoutedEventArgs e)
         {
             int nroTsl = dgTsl.Items.Count;
-            invocar();
-            // nroTsl was the count before invocar appended the blank row, so it is the index of
+            agregarItemNuevo();
+            // nroTsl was the count before agregarItemNuevo appended the blank row, so it is the index of
             // the new row.
             dgTsl.SelectedIndex = nroTsl;
             MessageBox.Show("index: " + nroTsl);
@@ -45,7 +45,7 @@ namespace AppFirmaCYLARIA.View
             btnEliminar_Tsl.IsEnabled = false;
         }
 
-        public void invocar()
+        public void agregarItemNuevo()
         {
             // ItemsSource is cleared before Items.Clear, since clearing Items while a source is
             // bound throws.
