@@ -439,8 +439,7 @@ namespace AppFirmaCYLARIA.ViewModel
         public string getRutaOrigen(string origen)
         {
             FileInfo fileInfoX = new FileInfo(origen);
-            string directorioOrigen = fileInfoX.DirectoryName;
-            return directorioOrigen;
+            return fileInfoX.DirectoryName;
         }
 
         public FilePdfBean getAsignaValorFilePdfBean(String f, FileInfo info)

@@ -9,9 +9,7 @@ namespace AppFirmaCYLARIA.ViewModel
     {
         public Boolean verifyPdf(String pdfPath)
         {
-            Boolean result = false;
-            result = verifySignatures(pdfPath);            
-            return result;
+            return verifySignatures(pdfPath);
         }
 
         private Boolean verifySignatures(String pdfPath)
