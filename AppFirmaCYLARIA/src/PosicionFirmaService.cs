@@ -887,8 +887,8 @@ namespace AppFirmaCYLARIA
             double psizeActual_Height = (double)sizePagActual.Height;
 
             iTextSharp.text.Rectangle sizePagRef = objReader.GetPageSizeWithRotation(paginaReferencia);
-            float psizeRef_Width = (float)sizePagRef.Width;
-            float psizeRef_Height = (float)sizePagRef.Height;
+            float psizeRef_Width = sizePagRef.Width;
+            float psizeRef_Height = sizePagRef.Height;
 
             double tasaAncho = psizeActual_Width / psizeRef_Width;
             double tasaAlto = psizeActual_Height / psizeRef_Height;
@@ -944,8 +944,8 @@ namespace AppFirmaCYLARIA
             double psizeActual_Height = (double)sizePagActual.Height;
 
             iTextSharp.text.Rectangle sizePagRef = objReader.GetPageSizeWithRotation(paginaReferencia);
-            float psizeRef_Width = (float)sizePagRef.Width;
-            float psizeRef_Height = (float)sizePagRef.Height;
+            float psizeRef_Width = sizePagRef.Width;
+            float psizeRef_Height = sizePagRef.Height;
 
             double tasaAncho = psizeActual_Width / psizeRef_Width;
             double tasaAlto = psizeActual_Height / psizeRef_Height;
