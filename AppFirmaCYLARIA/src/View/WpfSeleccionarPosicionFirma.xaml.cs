@@ -83,7 +83,7 @@ namespace AppFirmaCYLARIA.View
 
         private void mostrarPosicionActual(int v)
         {
-            this.lblPosicionActual.Content = "La posición actual de la firma es : " + v;
+            this.lblPosicionActual.Content = ConstantesBean.TXT_POSICION_FIRMA + v;
             // Changing the slider raises Slider_ValueChanged, which also sets nuevaPosicion and
             // calls back here. The second call ends because the value no longer changes.
             this.slider.Value = v;
