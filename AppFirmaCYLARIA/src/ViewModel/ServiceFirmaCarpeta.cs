@@ -349,8 +349,8 @@ namespace AppFirmaCYLARIA.ViewModel
                     // already signed are kept.
                     if (!resp)
                     {
-                        bool resp2 = File.Exists(item.pdfFirma);
-                        if (resp2)
+                        bool existePdfFirma = File.Exists(item.pdfFirma);
+                        if (existePdfFirma)
                         {
                             File.Delete(item.pdfFirma);
                         }

@@ -398,8 +398,8 @@ namespace AppFirmaCYLARIA.ViewModel
                     {
                         // A partly written output file from the failed signing is deleted so that
                         // no incomplete PDF is left behind.
-                        bool pdfFirmanTemp = System.IO.File.Exists(datosFirmaBean.pdfFirma);
-                        if (pdfFirmanTemp)
+                        bool existePdfFirma = System.IO.File.Exists(datosFirmaBean.pdfFirma);
+                        if (existePdfFirma)
                         {
                             System.IO.File.Delete(datosFirmaBean.pdfFirma);
                         }
