@@ -410,13 +410,13 @@ namespace AppFirmaCYLARIA.ViewModel
             //get and set file
             foreach (var item in lAllFiles)
             {
-                int length = item.LastIndexOf(".");
-                if (length < 0)
+                int posPunto = item.LastIndexOf(".");
+                if (posPunto < 0)
                 {
                     resp = false;
                     break;
                 }
-                extension = item.Substring(length);
+                extension = item.Substring(posPunto);
                 nameEx = extension.ToLower();
                 if (nameEx != ".pdf")
                 {
@@ -590,9 +590,9 @@ namespace AppFirmaCYLARIA.ViewModel
         {
             filePdfBean = new FilePdfBean();
 
-            int tamaño = f.LastIndexOf("\\");
+            int index = f.LastIndexOf("\\");
             filePdfBean.rutaFilePdf = f;
-            filePdfBean.nameFilePdf = f.Substring(tamaño + 1);
+            filePdfBean.nameFilePdf = f.Substring(index + 1);
             filePdfBean.fechaModificacionPdf = info.LastWriteTime.ToString("dd/MM/yyyy hh:mm:ss tt");
             filePdfBean.tamañoPdf = convertirByteInKBMB(info.Length);
             filePdfBean.fechaCreacionPdf = info.CreationTime.ToString("dd/MM/yyyy hh:mm:ss tt");

@@ -162,11 +162,11 @@ namespace AppFirmaCYLARIA.ViewModel
 
                 // listaFirmaParam must have at least as many entries as listFilePdfBean; entries
                 // are paired by position, and a shorter list throws an index error.
-                EjecutaParam[] arrayList = new EjecutaParam[listaFirmaParam.Count];
+                EjecutaParam[] arrayFirmaParam = new EjecutaParam[listaFirmaParam.Count];
                 int c = 0;
                 foreach (EjecutaParam p in listaFirmaParam)
                 {
-                    arrayList[c] = p;
+                    arrayFirmaParam[c] = p;
                     c++;
                 }
 
@@ -176,8 +176,8 @@ namespace AppFirmaCYLARIA.ViewModel
                     DatosFirmaBean datosFirmaBean = new DatosFirmaBean();
                     // The parameter entry is changed in place to point at this PDF, so the
                     // caller's EjecutaParam objects are modified too.
-                    arrayList[j].rutaPdf = beanPdf.rutaFilePdf;
-                    datosFirmaBean = validarDatos.validaBeanXml(firmaBean, arrayList[j], false);
+                    arrayFirmaParam[j].rutaPdf = beanPdf.rutaFilePdf;
+                    datosFirmaBean = validarDatos.validaBeanXml(firmaBean, arrayFirmaParam[j], false);
                     datosFirmaBean.firmaTodasLasPaginas = firmaBean.firmaTodasLasPaginas;
                     listDatosFirmaBean.Add(datosFirmaBean);
                     // Only the output path of the last PDF is kept, and it becomes the success
