@@ -19,10 +19,10 @@ namespace AppFirmaCYLARIA
         public void verImagen() {
             // Each Resources property read returns a new Bitmap, so disposing it after conversion
             // frees this copy only.
-            System.Drawing.Bitmap image0 = AppFirmaCYLARIA.Properties.Resources.splashFirmaONPEv1Final;
+            System.Drawing.Bitmap imagen = AppFirmaCYLARIA.Properties.Resources.splashFirmaONPEv1Final;
             ConvertirImagen conImagen = new ConvertirImagen();            
-            image.Source = conImagen.BipmapToBitmapImage(image0);
-            image0.Dispose();
+            image.Source = conImagen.BipmapToBitmapImage(imagen);
+            imagen.Dispose();
         }
 
         private void btnCerrar_Click(object sender, System.Windows.RoutedEventArgs e)

@@ -94,12 +94,12 @@ namespace AppFirmaCYLARIA.View
                         byte[] signature = signerInfo.GetSignature();
 
                         // obteniendo TSA
-                        Org.BouncyCastle.Asn1.Cms.AttributeTable unsignedAtrributeTable1 =
+                        Org.BouncyCastle.Asn1.Cms.AttributeTable unsignedAtrributeTable =
                             new Org.BouncyCastle.Asn1.Cms.AttributeTable(serviceTSA.GetTimestamp(signature));
 
                         // atributo timestamp
                         signerInformationList.Add(
-                            SignerInformation.ReplaceUnsignedAttributes(signerInfo, unsignedAtrributeTable1));
+                            SignerInformation.ReplaceUnsignedAttributes(signerInfo, unsignedAtrributeTable));
                     }
 
                     SignerInformationStore someSignerInformation =
