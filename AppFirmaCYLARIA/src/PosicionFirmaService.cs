@@ -387,10 +387,10 @@ namespace AppFirmaCYLARIA
 
                     string textoFin = nombreCampoFinal + ".";
                     encontroCampoFinal = true;
-                    foreach (string item1 in pdfFormFields.Fields.Keys)
+                    foreach (string nombreCampo in pdfFormFields.Fields.Keys)
                     {
 
-                        if (item1.StartsWith(textoFin))
+                        if (nombreCampo.StartsWith(textoFin))
                         {
                             encontroCampoFinal = false;
                             break;
@@ -551,10 +551,10 @@ namespace AppFirmaCYLARIA
 
                     string textoFin = nombreCampoFinal + ".";
                     encontroCampoFinal = true;
-                    foreach (string item1 in pdfFormFields.Fields.Keys)
+                    foreach (string nombreCampo in pdfFormFields.Fields.Keys)
                     {
 
-                        if (item1.StartsWith(textoFin))
+                        if (nombreCampo.StartsWith(textoFin))
                         {
                             encontroCampoFinal = false;
                             break;
@@ -608,10 +608,10 @@ namespace AppFirmaCYLARIA
                     {
                         string textoFin = nombreCampoFinalActual + ".";
                         encontroCampoFinalActual = true;
-                        foreach (string item1 in pdfFormFields.Fields.Keys)
+                        foreach (string nombreCampo in pdfFormFields.Fields.Keys)
                         {
 
-                            if (item1.StartsWith(textoFin))
+                            if (nombreCampo.StartsWith(textoFin))
                             {
                                 encontroCampoFinalActual = false;
                                 break;
