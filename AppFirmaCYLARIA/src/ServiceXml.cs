@@ -718,14 +718,14 @@ namespace AppFirmaCYLARIA
                     int i = 0;
 
                     var xml_id = node.GetElementsByTagName("ID");
-                    var xml_principal = node.GetElementsByTagName("URL");
-                    var xml_cache = node.GetElementsByTagName("USER");
-                    var xml_cache1 = node.GetElementsByTagName("PASSWORD");
+                    var xml_url = node.GetElementsByTagName("URL");
+                    var xml_user = node.GetElementsByTagName("USER");
+                    var xml_password = node.GetElementsByTagName("PASSWORD");
 
                     tsaBean.Id = xml_id[i].InnerText;
-                    tsaBean.Url = xml_principal[i].InnerText;
-                    tsaBean.User = xml_cache[i].InnerText;
-                    tsaBean.Password = xml_cache1[i].InnerText;
+                    tsaBean.Url = xml_url[i].InnerText;
+                    tsaBean.User = xml_user[i].InnerText;
+                    tsaBean.Password = xml_password[i].InnerText;
 
                     listTsa.Add(tsaBean);
 
