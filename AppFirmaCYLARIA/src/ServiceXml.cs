@@ -598,8 +598,8 @@ namespace AppFirmaCYLARIA
 
         public void verificarExisteListaCrl()
         {
-            XmlNode listaTsl = doc.SelectSingleNode("CONFIG_FIRMAONPE/LISTA_CRL");
-            if (listaTsl == null)
+            XmlNode listaCrl = doc.SelectSingleNode("CONFIG_FIRMAONPE/LISTA_CRL");
+            if (listaCrl == null)
             {
                 XmlNode newCERT = doc.CreateNode(System.Xml.XmlNodeType.Element, "LISTA_CRL", null);
                 doc.DocumentElement.AppendChild(newCERT);
@@ -609,8 +609,8 @@ namespace AppFirmaCYLARIA
         // ***************** FIRMAS  *****************//
         public void verificarExisteListaTsa()
         {
-            XmlNode listaTsl = doc.SelectSingleNode("CONFIG_FIRMAONPE/TSA_SERVER");
-            if (listaTsl == null)
+            XmlNode listaTsa = doc.SelectSingleNode("CONFIG_FIRMAONPE/TSA_SERVER");
+            if (listaTsa == null)
             {
                 XmlNode newCERT = doc.CreateNode(System.Xml.XmlNodeType.Element, "TSA_SERVER", null);
                 doc.DocumentElement.AppendChild(newCERT);
