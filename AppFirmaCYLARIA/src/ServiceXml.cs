@@ -324,9 +324,9 @@ namespace AppFirmaCYLARIA
                 XmlNode firmaScurity = doc.SelectSingleNode("CONFIG_FIRMAONPE/FIRMA_USUARIO_SECURITY");
                 if (firmaScurity == null)
                 {
-                    XmlNode newCERT = doc.CreateNode(System.Xml.XmlNodeType.Element, "FIRMA_USUARIO_SECURITY", null);
-                    newCERT.InnerText = codigoEnString;
-                    doc.DocumentElement.AppendChild(newCERT);
+                    XmlNode nuevoNodo = doc.CreateNode(System.Xml.XmlNodeType.Element, "FIRMA_USUARIO_SECURITY", null);
+                    nuevoNodo.InnerText = codigoEnString;
+                    doc.DocumentElement.AppendChild(nuevoNodo);
                 }
                 else
                 {
@@ -355,9 +355,9 @@ namespace AppFirmaCYLARIA
                 XmlNode firmaadminclave = doc.SelectSingleNode("CONFIG_FIRMAONPE/FIRMA_ADMIN_CLAVE");
                 if (firmaadminclave == null)
                 {
-                    XmlNode newCERT = doc.CreateNode(System.Xml.XmlNodeType.Element, "FIRMA_ADMIN_CLAVE", null);
-                    newCERT.InnerText = firmasecurityadminclave;
-                    doc.DocumentElement.AppendChild(newCERT);
+                    XmlNode nuevoNodo = doc.CreateNode(System.Xml.XmlNodeType.Element, "FIRMA_ADMIN_CLAVE", null);
+                    nuevoNodo.InnerText = firmasecurityadminclave;
+                    doc.DocumentElement.AppendChild(nuevoNodo);
                 }
                 else
                 {
@@ -382,8 +382,8 @@ namespace AppFirmaCYLARIA
                 XmlNode listaTsl = doc.SelectSingleNode("CONFIG_FIRMAONPE/LISTA_TSL");
                 if (listaTsl == null)
                 {
-                    XmlNode newCERT = doc.CreateNode(System.Xml.XmlNodeType.Element, "LISTA_TSL", null);
-                    doc.DocumentElement.AppendChild(newCERT);
+                    XmlNode nuevoNodo = doc.CreateNode(System.Xml.XmlNodeType.Element, "LISTA_TSL", null);
+                    doc.DocumentElement.AppendChild(nuevoNodo);
 
                 }
                 doc.Save(connection.pathFileXml);
@@ -591,8 +591,8 @@ namespace AppFirmaCYLARIA
             XmlNode listaTsl = doc.SelectSingleNode("CONFIG_FIRMAONPE/LISTA_TSL");
             if (listaTsl == null)
             {
-                XmlNode newCERT = doc.CreateNode(System.Xml.XmlNodeType.Element, "LISTA_TSL", null);
-                doc.DocumentElement.AppendChild(newCERT);
+                XmlNode nuevoNodo = doc.CreateNode(System.Xml.XmlNodeType.Element, "LISTA_TSL", null);
+                doc.DocumentElement.AppendChild(nuevoNodo);
             }
         }
 
@@ -601,8 +601,8 @@ namespace AppFirmaCYLARIA
             XmlNode listaCrl = doc.SelectSingleNode("CONFIG_FIRMAONPE/LISTA_CRL");
             if (listaCrl == null)
             {
-                XmlNode newCERT = doc.CreateNode(System.Xml.XmlNodeType.Element, "LISTA_CRL", null);
-                doc.DocumentElement.AppendChild(newCERT);
+                XmlNode nuevoNodo = doc.CreateNode(System.Xml.XmlNodeType.Element, "LISTA_CRL", null);
+                doc.DocumentElement.AppendChild(nuevoNodo);
             }
         }
 
@@ -612,8 +612,8 @@ namespace AppFirmaCYLARIA
             XmlNode listaTsa = doc.SelectSingleNode("CONFIG_FIRMAONPE/TSA_SERVER");
             if (listaTsa == null)
             {
-                XmlNode newCERT = doc.CreateNode(System.Xml.XmlNodeType.Element, "TSA_SERVER", null);
-                doc.DocumentElement.AppendChild(newCERT);
+                XmlNode nuevoNodo = doc.CreateNode(System.Xml.XmlNodeType.Element, "TSA_SERVER", null);
+                doc.DocumentElement.AppendChild(nuevoNodo);
             }
         }
 
