@@ -814,10 +814,10 @@ namespace AppFirmaCYLARIA
                 childNode = doc.CreateNode(System.Xml.XmlNodeType.Element, "TSL", null);
                 log.SetMensajeLog("Insertando Nodos", false);
                 XmlNode id = doc.CreateElement("ID"); id.InnerText = tslBean.Id;
-                XmlNode certificado = doc.CreateElement("CACHE"); certificado.InnerText = tslBean.Nombre;
+                XmlNode cache = doc.CreateElement("CACHE"); cache.InnerText = tslBean.Nombre;
 
                 childNode.AppendChild(id);
-                childNode.AppendChild(certificado);
+                childNode.AppendChild(cache);
             }
             catch (Exception e)
             {
