@@ -887,35 +887,35 @@ namespace AppFirmaCYLARIA
                         List<DocumentoBE> lsDocumentoBE = new List<DocumentoBE>();
                         foreach (DocumentoBE item in listaDBE)
                         {
-                            string rentornaoligr = item.Ruta_pdf;
-                            var rpta_trim = "";
+                            string rutaOriginal = item.Ruta_pdf;
+                            var rutaFirmada = "";
                             if (item.Tipo.Equals("1") && item.Numero != null)
                             {
                                 log.SetMensajeLog("Cambia .pdf por [NF].pdf", false);
-                                rpta_trim = rentornaoligr.Replace(".pdf", "[NF].pdf");
+                                rutaFirmada = rutaOriginal.Replace(".pdf", "[NF].pdf");
                             }
                             else if (item.Tipo.Equals("2"))
                             {
                                 log.SetMensajeLog("Cambia .pdf por [VF].pdf", false);
-                                rpta_trim = rentornaoligr.Replace(".pdf", "[VF].pdf");
+                                rutaFirmada = rutaOriginal.Replace(".pdf", "[VF].pdf");
                             }
                             else if (item.Tipo.Equals("3"))
                             {
                                 log.SetMensajeLog("Cambia .pdf por [AF].pdf", false);
-                                rpta_trim = rentornaoligr.Replace(".pdf", "[AF].pdf");
+                                rutaFirmada = rutaOriginal.Replace(".pdf", "[AF].pdf");
                             }
                             else if (item.Tipo.Equals("4"))
                             {
                                 log.SetMensajeLog("Cambia .pdf por [RF].pdf", false);
-                                rpta_trim = rentornaoligr.Replace(".pdf", "[RF].pdf");
+                                rutaFirmada = rutaOriginal.Replace(".pdf", "[RF].pdf");
                             }
                             else
                             {
                                 log.SetMensajeLog("Cambia .pdf por [F].pdf", false);
-                                rpta_trim = rentornaoligr.Replace(".pdf", "[F].pdf");
+                                rutaFirmada = rutaOriginal.Replace(".pdf", "[F].pdf");
                             }
 
-                            item.Ruta_pdf = rpta_trim;
+                            item.Ruta_pdf = rutaFirmada;
                             lsDocumentoBE.Add(item);
 
                         }
