@@ -1677,7 +1677,7 @@ namespace AppFirmaCYLARIA
 
         private void MetroWindow_SourceInitialized(object sender, System.EventArgs e)
         {
-            var source = (IntPtr)(new WindowInteropHelper(this)).Handle;
+            var source = new WindowInteropHelper(this).Handle;
             HwndSource.FromHwnd(source).AddHook(new HwndSourceHook(WndProc));
 
         }
