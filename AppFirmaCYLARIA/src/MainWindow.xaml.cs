@@ -1205,11 +1205,11 @@ namespace AppFirmaCYLARIA
         {
             try
             {
-                PdfFirmaAvanzadaBean objEjecutaParam = new PdfFirmaAvanzadaBean();
-                objEjecutaParam = (PdfFirmaAvanzadaBean)sender;
-                int pfx = objEjecutaParam.xFinal;
-                int pfy = objEjecutaParam.yFinal;
-                int npag = objEjecutaParam.numPagina;
+                PdfFirmaAvanzadaBean objPdfFirmaAvanzada = new PdfFirmaAvanzadaBean();
+                objPdfFirmaAvanzada = (PdfFirmaAvanzadaBean)sender;
+                int pfx = objPdfFirmaAvanzada.xFinal;
+                int pfy = objPdfFirmaAvanzada.yFinal;
+                int npag = objPdfFirmaAvanzada.numPagina;
 
                 firmaParam.pfx = pfx;
                 firmaParam.pfy = pfy;
@@ -1218,7 +1218,7 @@ namespace AppFirmaCYLARIA
                 MensajeBean mensaje = new MensajeBean();
 
                 log.SetMensajeLog("Inicio de firma al PDF", false);
-                FirmaBean firmaBean = dataConfigurar.getFirmaBean(objEjecutaParam.tipoID);
+                FirmaBean firmaBean = dataConfigurar.getFirmaBean(objPdfFirmaAvanzada.tipoID);
                 mensaje = serviceFirma.firmarPdf(firmaBean, firmaParam, this);
                 log.SetMensajeLog("Termino el proceso de firma al PDF", false);
                 if (mensaje.Tipo == TipoMensaje.FirmaOk)
@@ -1252,11 +1252,11 @@ namespace AppFirmaCYLARIA
         {
             try
             {
-                PdfFirmaAvanzadaBean objEjecutaParam = new PdfFirmaAvanzadaBean();
-                objEjecutaParam = (PdfFirmaAvanzadaBean)sender;
-                int pfx = objEjecutaParam.xFinal;
-                int pfy = objEjecutaParam.yFinal;
-                int npag = objEjecutaParam.numPagina;
+                PdfFirmaAvanzadaBean objPdfFirmaAvanzada = new PdfFirmaAvanzadaBean();
+                objPdfFirmaAvanzada = (PdfFirmaAvanzadaBean)sender;
+                int pfx = objPdfFirmaAvanzada.xFinal;
+                int pfy = objPdfFirmaAvanzada.yFinal;
+                int npag = objPdfFirmaAvanzada.numPagina;
 
                 firmaParam.pfx = pfx;
                 firmaParam.pfy = pfy;
