@@ -2439,14 +2439,14 @@ namespace AppFirmaCYLARIA
             bool estadoPaginas = true;
             bool estadoDocumentos = false;
            
-            for(int fileBean = 0; fileBean < listaFilePDF.Count; fileBean++)
+            for(int iFile = 0; iFile < listaFilePDF.Count; iFile++)
             {
-                if (File.Exists(listaFilePDF[fileBean].rutaFilePdf))
+                if (File.Exists(listaFilePDF[iFile].rutaFilePdf))
                 {
                     int numeroPagina = 1;
-                    ServicePdf objServicePdf = new ServicePdf(listaFilePDF[fileBean].rutaFilePdf);
+                    ServicePdf objServicePdf = new ServicePdf(listaFilePDF[iFile].rutaFilePdf);
                     ArrayList listaIndicePdfWidth = objServicePdf.obtenerPaginasDiferentes(numeroPagina);
-                    listaFilePDF[fileBean].paginasDiferentes = listaIndicePdfWidth;
+                    listaFilePDF[iFile].paginasDiferentes = listaIndicePdfWidth;
                     if (listaIndicePdfWidth.Count > 0)
                     {
                         estadoPaginas = false;
