@@ -150,11 +150,11 @@ namespace AppFirmaCYLARIA
 
             string archivoConfig = userFolderPath + fileXml;
 
-            string Config1 = Properties.Resources.CONFIG_FIRMAONPE;
+            string configurarXmlFirmaCylaria = Properties.Resources.CONFIG_FIRMAONPE;
             if (!System.IO.File.Exists(archivoConfig))
             {
 
-                System.IO.File.WriteAllText(archivoConfig, Config1);
+                System.IO.File.WriteAllText(archivoConfig, configurarXmlFirmaCylaria);
 
             }
             else
@@ -167,7 +167,7 @@ namespace AppFirmaCYLARIA
                     }
                     if (!System.IO.File.Exists(archivoConfig))
                     {
-                        System.IO.File.WriteAllText(archivoConfig, Config1);
+                        System.IO.File.WriteAllText(archivoConfig, configurarXmlFirmaCylaria);
                     }
 
                 }
