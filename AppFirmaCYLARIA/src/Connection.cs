@@ -28,7 +28,6 @@ namespace AppFirmaCYLARIA
                 // can still be missing here.
                 if (System.IO.File.Exists(pathFileXml))
                 {
-                    string pathFileXml = this.pathFileXml;
                     xml.Load(pathFileXml);
                 }
                 else
