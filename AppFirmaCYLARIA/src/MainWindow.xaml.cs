@@ -1968,8 +1968,8 @@ namespace AppFirmaCYLARIA
                 if (rutaCarpetaPdf != null)
                 {
                     rutaCarpetaPdf = null;                                                
-                    System.Windows.Forms.FolderBrowserDialog rutaCompletaPDFS = new System.Windows.Forms.FolderBrowserDialog();
-                    StatusBarItemPDF.Content = rutaCompletaPDFS.SelectedPath;
+                    System.Windows.Forms.FolderBrowserDialog dialogoCarpeta = new System.Windows.Forms.FolderBrowserDialog();
+                    StatusBarItemPDF.Content = dialogoCarpeta.SelectedPath;
 
                 }
                 openCarpetaPdf = false;
