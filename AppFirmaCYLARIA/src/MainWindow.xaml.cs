@@ -300,8 +300,8 @@ namespace AppFirmaCYLARIA
                             if(objMessageThreadBean.mensaje.Equals(ConstantesBean.APLICATION_ERROR_TSA))
                             {
                             
-                                WpfMensaje objWpfMensajeConfirm = new WpfMensaje("El documento que desea firmar necesita que la aplicación de FirmaCYLARIA tenga configurado el sello de tiempo, comuníquese con soporte.", "Error Servidor de Tiempo", TipoAlerta.Error);
-                                objWpfMensajeConfirm.ShowDialog();
+                                WpfMensaje objWpfMensaje = new WpfMensaje("El documento que desea firmar necesita que la aplicación de FirmaCYLARIA tenga configurado el sello de tiempo, comuníquese con soporte.", "Error Servidor de Tiempo", TipoAlerta.Error);
+                                objWpfMensaje.ShowDialog();
                                 log.SetMensajeLog("El software de FirmaCYLARIA necesita tener configurardo el TSA, se envia la señal de finalizar: GetCurrentProcess().Kill()", false);
                                 Process.GetCurrentProcess().Kill();
                             }
