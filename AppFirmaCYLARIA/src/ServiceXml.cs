@@ -324,9 +324,9 @@ namespace AppFirmaCYLARIA
                 XmlNode firmaScurity = doc.SelectSingleNode("CONFIG_FIRMAONPE/FIRMA_USUARIO_SECURITY");
                 if (firmaScurity == null)
                 {
-                    XmlNode nuevoNodo = doc.CreateNode(System.Xml.XmlNodeType.Element, "FIRMA_USUARIO_SECURITY", null);
-                    nuevoNodo.InnerText = codigoEnString;
-                    doc.DocumentElement.AppendChild(nuevoNodo);
+                    XmlNode newCERT = doc.CreateNode(System.Xml.XmlNodeType.Element, "FIRMA_USUARIO_SECURITY", null);
+                    newCERT.InnerText = codigoEnString;
+                    doc.DocumentElement.AppendChild(newCERT);
                 }
                 else
                 {
@@ -355,9 +355,9 @@ namespace AppFirmaCYLARIA
                 XmlNode firmaadminclave = doc.SelectSingleNode("CONFIG_FIRMAONPE/FIRMA_ADMIN_CLAVE");
                 if (firmaadminclave == null)
                 {
-                    XmlNode nuevoNodo = doc.CreateNode(System.Xml.XmlNodeType.Element, "FIRMA_ADMIN_CLAVE", null);
-                    nuevoNodo.InnerText = firmasecurityadminclave;
-                    doc.DocumentElement.AppendChild(nuevoNodo);
+                    XmlNode newCERT = doc.CreateNode(System.Xml.XmlNodeType.Element, "FIRMA_ADMIN_CLAVE", null);
+                    newCERT.InnerText = firmasecurityadminclave;
+                    doc.DocumentElement.AppendChild(newCERT);
                 }
                 else
                 {
