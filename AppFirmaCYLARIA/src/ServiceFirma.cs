@@ -1474,7 +1474,7 @@ namespace AppFirmaCYLARIA
         public byte[] FirmarContenido_NoModal(byte[] msg, X509Certificate2 signerCert, bool detached, ServiceTsa serviceTSA, LogUtil.Log log)
         {
 
-            byte[] bb = null;
+            byte[] signedBytes = null;
             System.Security.Cryptography.Pkcs.ContentInfo contentInfo = new System.Security.Cryptography.Pkcs.ContentInfo(msg);
             System.Security.Cryptography.Pkcs.SignedCms signedCms = new System.Security.Cryptography.Pkcs.SignedCms(contentInfo, detached);
             System.Security.Cryptography.Pkcs.CmsSigner cmsSigner = new System.Security.Cryptography.Pkcs.CmsSigner(signerCert);
@@ -1486,12 +1486,12 @@ namespace AppFirmaCYLARIA
             {
                 signedCms.ComputeSignature(cmsSigner, false);
 
-                bb = signedCms.Encode();
+                signedBytes = signedCms.Encode();
 
 
                 if (serviceTSA.inActivo == true)
                 {
-                    CmsSignedData cmsSigned = new CmsSignedData(bb);
+                    CmsSignedData cmsSigned = new CmsSignedData(signedBytes);
                     SignerInformationStore signerInfos = cmsSigned.GetSignerInfos();
 
 
@@ -1501,10 +1501,10 @@ namespace AppFirmaCYLARIA
                     /// so this usually iterates only once.
                     foreach (SignerInformation item in signerInfos.GetSigners())
                     {
-                        byte[] isia = item.GetSignature();
+                        byte[] signature = item.GetSignature();
 
                         /// create a new Signer Info with a new Attributes ///
-                        AttributeTable tstAttributeTable = new Org.BouncyCastle.Asn1.Cms.AttributeTable(serviceTSA.GetTimestamp(isia));
+                        AttributeTable tstAttributeTable = new Org.BouncyCastle.Asn1.Cms.AttributeTable(serviceTSA.GetTimestamp(signature));
 
                         SignerInformation signerInformationNew = SignerInformation.ReplaceUnsignedAttributes(item, tstAttributeTable);
 
@@ -1517,15 +1517,14 @@ namespace AppFirmaCYLARIA
                     /// replace the existing one with the new with the response included.
                     CmsSignedData replacementCmsSigned = CmsSignedData.ReplaceSigners(cmsSigned, replacementSigners);
 
-                    bb = replacementCmsSigned.GetEncoded();
+                    signedBytes = replacementCmsSigned.GetEncoded();
 
                 }
             }
             catch (Exception ex)
             {
                 log.SetMensajeLog(ex.Message, false);
-                byte[] bt = { 0 };
-                bb = bt;
+                signedBytes = new byte[] { 0 };
             }
 
 
@@ -1534,7 +1533,7 @@ namespace AppFirmaCYLARIA
 
 
 
-            return bb;
+            return signedBytes;
         }
 
 
