@@ -892,7 +892,7 @@ namespace AppFirmaCYLARIA
                 Asn1EncodableVector encodableVector1 = new Asn1EncodableVector();
                 Asn1EncodableVector encodableVector2 = new Asn1EncodableVector();
 
-                encodableVector2.Add(new Asn1Encodable[] { new DerObjectIdentifier("1.2.840.113549.1.9.16.2.14") });
+                encodableVector2.Add(new Asn1Encodable[] { new DerObjectIdentifier(serviceTSA.ID_TIME_STAMP_TOKEN) });
                 Asn1Sequence asn1Sequence = (Asn1Sequence)asn1InputStream.ReadObject();
                 encodableVector2.Add(new Asn1Encodable[] { new DerSet(asn1Sequence) });
                 encodableVector1.Add(new Asn1Encodable[] { new DerSequence(encodableVector2) });

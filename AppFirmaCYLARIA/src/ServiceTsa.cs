@@ -84,7 +84,6 @@ namespace AppFirmaCYLARIA
         {
             SHA256 sha = new SHA256Managed();
             byte[] tsImprint = sha.ComputeHash(signature);
-            String ID_TIME_STAMP_TOKEN = "1.2.840.113549.1.9.16.2.14";
             Asn1EncodableVector unauthAttributes = new Asn1EncodableVector();
             try
             {
