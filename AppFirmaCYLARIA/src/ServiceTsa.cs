@@ -312,11 +312,11 @@ namespace AppFirmaCYLARIA
                 bool timeStampResponseHasError = timeStampResponse.GetFailInfo() != null;
                 if (timeStampResponseHasError)
                 {
-                    throw new System.Exception("TSA Error: " + (object)TimeStamping.ServerUrl + (object)timeStampResponse.GetStatusString());
+                    throw new System.Exception("TSA Error: " + TimeStamping.ServerUrl + timeStampResponse.GetStatusString());
                 }
                 TimeStampToken timeStampToken = timeStampResponse.TimeStampToken;
                 if (timeStampToken == null)
-                    throw new System.Exception("TSA Error: " + (object)TimeStamping.ServerUrl + (object)timeStampResponse.GetStatusString());
+                    throw new System.Exception("TSA Error: " + TimeStamping.ServerUrl + timeStampResponse.GetStatusString());
                 tsaResponse = timeStampToken.GetEncoded();
             }
             catch
