@@ -172,11 +172,11 @@ namespace AppFirmaCYLARIA
             MemoryStream volatileData = new MemoryStream();
             byte[] buffer = new byte[1024];
 
-            int encoded = 0;
+            int bytesRead = 0;
 
-            while ((encoded = tsaInput.Read(buffer, 0, buffer.Length)) > 0)
+            while ((bytesRead = tsaInput.Read(buffer, 0, buffer.Length)) > 0)
             {
-                volatileData.Write(buffer, 0, encoded);
+                volatileData.Write(buffer, 0, bytesRead);
             }
 
             tsaInput.Close();
