@@ -179,13 +179,13 @@ namespace AppFirmaCYLARIA
                                     //Verificamos que el certificado no este revocado.
                                     log.SetMensajeLog("Obtenemos si el certificado actual esta en la CRL.", false);
                                     string estadoCertCrl;
-                                    var notRevocated = utilCrl.IsCertificateInCrl(certificate, out estadoCertCrl);
+                                    var isRevocated = utilCrl.IsCertificateInCrl(certificate, out estadoCertCrl);
                                     //Recuperamos los datos del certificado actual
                                     var certInChainbean = serviceParceX509ToCertBean.ParseX509Certificate2ToCertificadoBean(certificate);
                                     certInChainbean.x509Certificate2 = certificate;
 
                                     string estadoCrlString;
-                                    if (notRevocated)
+                                    if (isRevocated)
                                     {
                                         estadoCrlString = "Estado actual: El certificado está revocado. ";
                                     }
@@ -193,7 +193,7 @@ namespace AppFirmaCYLARIA
                                     {
                                         estadoCrlString = "Estado actual: El certificado no está revocado. ";
                                     }
-                                    certInChainbean.isRevocated = notRevocated;
+                                    certInChainbean.isRevocated = isRevocated;
                                     certInChainbean.isRevocatedString = estadoCrlString;
                                     datosFirmaDocBean.certificadoListaDelCertFirmante.Add(certInChainbean);
                                 }
