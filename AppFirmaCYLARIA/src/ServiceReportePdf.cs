@@ -255,11 +255,11 @@ namespace AppFirmaCYLARIA
                 document.Close();
 
                 log.SetMensajeLog("Creamos otro documento para ponerle el numero de página al final del mismo.", false);
-                using (var inream = new FileStream(tempInputPdfFile, FileMode.Open, FileAccess.Read, FileShare.Read))
-                using (var outream = new FileStream(tempOutputPdfFile, FileMode.Create, FileAccess.Write, FileShare.None))
+                using (var inStream = new FileStream(tempInputPdfFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (var outStream = new FileStream(tempOutputPdfFile, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
-                    var reader = new PdfReader(inream);
-                    var stamper = new PdfStamper(reader, outream);
+                    var reader = new PdfReader(inStream);
+                    var stamper = new PdfStamper(reader, outStream);
                     PdfContentByte pdfContentByte = null;
                     //Total de la páginas del documento
                     var pageCount = reader.NumberOfPages;
