@@ -140,24 +140,24 @@ namespace AppFirmaCYLARIA
             {
                 log.SetMensajeLog("Inicio de la creación del reporte PDF de verificación de firmas.", false);
 
-                var times = BaseFont.CreateFont("Helvetica", BaseFont.CP1252, false);
-                var pageNumberFont = new Font(times, 7, Font.NORMAL,
+                var helvetica = BaseFont.CreateFont("Helvetica", BaseFont.CP1252, false);
+                var pageNumberFont = new Font(helvetica, 7, Font.NORMAL,
                     Color.BLACK);
-                var tituloFont = new Font(times, 10, Font.BOLD | Font.UNDERLINE,
+                var tituloFont = new Font(helvetica, 10, Font.BOLD | Font.UNDERLINE,
                     Color.BLACK);
-                var btitulo = new Font(times, 10, Font.BOLD,
+                var btitulo = new Font(helvetica, 10, Font.BOLD,
                     Color.BLACK);
-                var bbtitulo = new Font(times, 10, Font.BOLDITALIC,
+                var bbtitulo = new Font(helvetica, 10, Font.BOLDITALIC,
                     Color.BLACK);
-                var iitulo = new Font(times, 10, Font.BOLDITALIC,
+                var iitulo = new Font(helvetica, 10, Font.BOLDITALIC,
                     Color.BLACK);
-                var bbbtitulo = new Font(times, 13, Font.BOLD, Color.BLACK);
+                var bbbtitulo = new Font(helvetica, 13, Font.BOLD, Color.BLACK);
 
-                var normalFont = new Font(times, 7, Font.ITALIC | Font.UNDERLINE,
+                var normalFont = new Font(helvetica, 7, Font.ITALIC | Font.UNDERLINE,
                     Color.BLACK);
-                var errorFont = new Font(times, 14, Font.UNDERLINE,
+                var errorFont = new Font(helvetica, 14, Font.UNDERLINE,
                     Color.RED);
-                var okFont = new Font(times, 7, Font.UNDERLINE,
+                var okFont = new Font(helvetica, 7, Font.UNDERLINE,
                     Color.BLUE);
                 var margin = 50;
                 Document document = new Document(PageSize.A4, margin, margin + 20, 10, 20);
@@ -270,7 +270,7 @@ namespace AppFirmaCYLARIA
                         //Lienzo en el cual se inserta el texto
                         pdfContentByte = stamper.GetOverContent(i);
                         //Se pone la Fuente y el tamaño
-                        pdfContentByte.SetFontAndSize(times, 7);
+                        pdfContentByte.SetFontAndSize(helvetica, 7);
                         //Se inicia el texto
                         pdfContentByte.BeginText();
                         if (i <= 9) { numCaracteres = 80; }
