@@ -270,15 +270,15 @@ namespace AppFirmaCYLARIA
                 {
                     objBean.inNumerar = "0";
                     objBean.Tipo = "DOC";
-                    string[] Seapar2 = arr[1].Split('.');
-                    objBean.Cargo = Seapar2[0];
+                    string[] partesCargo = arr[1].Split('.');
+                    objBean.Cargo = partesCargo[0];
                 }
                 else if ((arr).Length == 4)
                 {
                     objBean.inNumerar = "0";
                     objBean.Tipo = "DOC";
-                    string[] Seapar2 = arr[3].Split('.');
-                    objBean.Cargo = Seapar2[0];
+                    string[] partesCargo = arr[3].Split('.');
+                    objBean.Cargo = partesCargo[0];
                 }
                 else if ((arr).Length == 8)
                 {
