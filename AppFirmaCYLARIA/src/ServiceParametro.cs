@@ -140,11 +140,11 @@ namespace AppFirmaCYLARIA
             {
                 if (listaAuxParam.Length == 2)
                 {
-                    string ruta_pdf2 = listaAuxParam[1].Trim();
-                    if (System.IO.File.Exists(ruta_pdf2))
+                    string ruta_pdf = listaAuxParam[1].Trim();
+                    if (System.IO.File.Exists(ruta_pdf))
                     {
-                        dBean = Separar_archivo(ruta_pdf2);
-                        dBean.Ruta_pdf = ruta_pdf2;
+                        dBean = Separar_archivo(ruta_pdf);
+                        dBean.Ruta_pdf = ruta_pdf;
                     }
 
                     int tamStringParam0 = listaAuxParam[0].Length;
