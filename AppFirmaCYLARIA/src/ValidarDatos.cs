@@ -185,8 +185,8 @@ namespace AppFirmaCYLARIA
                 }
 
                 var fileGraphicFirma = this.serviceUtil.userFolderPathImage + firmaBean.ImagenEnString;
-                var ImgCertTest = getImagen(fileGraphicFirma);
-                datFirmaBean.ImagenFirma = ImgCertTest;
+                var imagenFirma = getImagen(fileGraphicFirma);
+                datFirmaBean.ImagenFirma = imagenFirma;
 
                 /*funcionalidad*/
                 if (firmarCarpeta)
@@ -384,8 +384,8 @@ namespace AppFirmaCYLARIA
                 }
 
                 var fileGraphicFirma = this.serviceUtil.userFolderPathImage + firmaBean.ImagenEnString;
-                var ImgCertTest = getImagen(fileGraphicFirma);
-                datFirmaBean.ImagenFirma = ImgCertTest;
+                var imagenFirma = getImagen(fileGraphicFirma);
+                datFirmaBean.ImagenFirma = imagenFirma;
 
                 /*funcionalidad*/
                 if (firmarCarpeta)
