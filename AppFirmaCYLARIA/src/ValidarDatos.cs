@@ -415,8 +415,7 @@ namespace AppFirmaCYLARIA
             System.Drawing.Image ImgConvertida;
             if ((Img != "") && (File.Exists(Img)))
             {
-                System.Drawing.Bitmap imgb = new System.Drawing.Bitmap(Img);
-                ImgConvertida = imgb;
+                ImgConvertida = new System.Drawing.Bitmap(Img);
             }
             else
             { ImgConvertida = leerImagen.getFirmaDefault(); }
