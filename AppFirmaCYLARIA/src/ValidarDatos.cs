@@ -410,12 +410,12 @@ namespace AppFirmaCYLARIA
 
         #region metodos
 
-        private System.Drawing.Image getImagen(string Img)
+        private System.Drawing.Image getImagen(string rutaImagen)
         {
             System.Drawing.Image ImgConvertida;
-            if ((Img != "") && (File.Exists(Img)))
+            if ((rutaImagen != "") && (File.Exists(rutaImagen)))
             {
-                ImgConvertida = new System.Drawing.Bitmap(Img);
+                ImgConvertida = new System.Drawing.Bitmap(rutaImagen);
             }
             else
             { ImgConvertida = leerImagen.getFirmaDefault(); }
