@@ -303,9 +303,9 @@ namespace AppFirmaCYLARIA
             lbListChainCert.ItemsSource = null;
          }
 
-        private void verDetalleFirmaTiempo(bool p)
+        private void verDetalleFirmaTiempo(bool ver)
         {
-            if (p)
+            if (ver)
             {
                 txtCertTimeStamp.Visibility = System.Windows.Visibility.Visible;
                 gridCertTimeStamp.Visibility = System.Windows.Visibility.Visible;
