@@ -423,21 +423,21 @@ namespace AppFirmaCYLARIA
                 certStore.Open(OpenFlags.ReadOnly);
 
                 X509Certificate2Collection certCollection;
-                X509Certificate2Collection certCollection2 = new X509Certificate2Collection();
+                X509Certificate2Collection certFirmaDigital = new X509Certificate2Collection();
 
                 log.SetMensajeLog("Verificamos los Certificados y que sean para uso de Firma Digital", false);
                 foreach (X509Certificate2 item in certStore.Certificates)
                 {
                     if (ValidarCertificado.paraFirmaDigital(item))
                     {
-                        certCollection2.Add(item);
+                        certFirmaDigital.Add(item);
                     }
                 }
 
                 X509Certificate2 sCertificate = null;
                 try
                 {
-                    wpfSeleccionaCertificado = new WpfSeleccionaCertificado(certCollection2);
+                    wpfSeleccionaCertificado = new WpfSeleccionaCertificado(certFirmaDigital);
                     wpfSeleccionaCertificado.Owner = owner;
                     wpfSeleccionaCertificado.ShowDialog();
                     sCertificate = wpfSeleccionaCertificado.certSelected;
@@ -451,7 +451,7 @@ namespace AppFirmaCYLARIA
                     }
 
                     System.Windows.MessageBox.Show(e.Message);
-                    certCollection = X509Certificate2UI.SelectFromCollection(certCollection2, "Firma CYLARIA", "Seleccione un Certificado para firmar el documento", X509SelectionFlag.SingleSelection);
+                    certCollection = X509Certificate2UI.SelectFromCollection(certFirmaDigital, "Firma CYLARIA", "Seleccione un Certificado para firmar el documento", X509SelectionFlag.SingleSelection);
                     if (certCollection.Count > 0)
                     {
                         X509Certificate2Enumerator en = certCollection.GetEnumerator();
