@@ -762,7 +762,7 @@ namespace AppFirmaCYLARIA
 
             byte[] buf = new byte[8192];
             int count;
-            byte[] bt;
+            byte[] signedBytes;
 
             while ((count = s.Read(buf, 0, 8192)) > 0)
             {
@@ -771,14 +771,14 @@ namespace AppFirmaCYLARIA
 
             if (serviceTSA.inActivo == true)
             {
-                bt = FirmarContenidoTSA(ms.ToArray(), (Certificate), fsPDfFirmado);
+                signedBytes = FirmarContenidoTSA(ms.ToArray(), (Certificate), fsPDfFirmado);
             }
             else
             {
                 // Versión Standar sin Tsa y con CRL.
                 try
                 {
-                   bt = FirmarContenidoV2(ms.ToArray(), (Certificate), fsPDfFirmado);
+                   signedBytes = FirmarContenidoV2(ms.ToArray(), (Certificate), fsPDfFirmado);
                 }
                 catch (CmsException e)
                 {
@@ -791,14 +791,14 @@ namespace AppFirmaCYLARIA
 
             PdfDictionary dic2 = new PdfDictionary();
 
-            System.Array.Copy(bt, 0, paddedSig, 0, bt.Length);
+            System.Array.Copy(signedBytes, 0, paddedSig, 0, signedBytes.Length);
             dic2.Put(PdfName.CONTENTS, new PdfString(paddedSig).SetHexWriting(true));
             objPdfSignatureAppearance.Close(dic2);
 
             // closes the reader
             pdfReader.Close();
 
-            if (bt.Length > 1)
+            if (signedBytes.Length > 1)
             {
                 flag = true;
             }
