@@ -43,9 +43,7 @@ namespace AppFirmaCYLARIA
             MemoryStream ms = new MemoryStream();
 
             bitmapFirma.Save(ms, ImageFormat.Bmp);
-            byte[] array = ms.ToArray();
-
-            return array;
+            return ms.ToArray();
         }
     }
 }

@@ -10,8 +10,7 @@ namespace AppFirmaCYLARIA
         /// </summary>
         public Image getFirmaDefault()
         {
-            Image imagen = Properties.Resources.FirmaDigital;
-            return imagen;
+            return Properties.Resources.FirmaDigital;
         }
     }
 }
