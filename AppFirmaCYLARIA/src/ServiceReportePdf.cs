@@ -169,10 +169,10 @@ namespace AppFirmaCYLARIA
                 document.Header = header;
                 document.Open();
 
-                var Paragraph1 = new Paragraph(p("INFORME DE VERIFICACIÓN DE FIRMAS", tituloFont, true, 2));
-                Paragraph1.SetAlignment("Center");
+                var tituloParagraph = new Paragraph(p("INFORME DE VERIFICACIÓN DE FIRMAS", tituloFont, true, 2));
+                tituloParagraph.SetAlignment("Center");
 
-                document.Add(Paragraph1);
+                document.Add(tituloParagraph);
                 document.Add(p("Infomación general del documento", btitulo, false, 1));
                 document.Add(p(reporteVerificacionBean.documento, pageNumberFont, false, 1));
                 document.Add(p(reporteVerificacionBean.fechaVerificacion, pageNumberFont, false, 1));
