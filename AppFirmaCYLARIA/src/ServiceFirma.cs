@@ -889,15 +889,15 @@ namespace AppFirmaCYLARIA
                 // *  create a new Signer Info with a new Attributes *
                 // ***************************************************
 
-                Asn1EncodableVector encodableVector1 = new Asn1EncodableVector();
-                Asn1EncodableVector encodableVector2 = new Asn1EncodableVector();
+                Asn1EncodableVector unsignedAttributes = new Asn1EncodableVector();
+                Asn1EncodableVector timeStampAttribute = new Asn1EncodableVector();
 
-                encodableVector2.Add(new Asn1Encodable[] { new DerObjectIdentifier(serviceTSA.ID_TIME_STAMP_TOKEN) });
+                timeStampAttribute.Add(new Asn1Encodable[] { new DerObjectIdentifier(serviceTSA.ID_TIME_STAMP_TOKEN) });
                 Asn1Sequence asn1Sequence = (Asn1Sequence)asn1InputStream.ReadObject();
-                encodableVector2.Add(new Asn1Encodable[] { new DerSet(asn1Sequence) });
-                encodableVector1.Add(new Asn1Encodable[] { new DerSequence(encodableVector2) });
+                timeStampAttribute.Add(new Asn1Encodable[] { new DerSet(asn1Sequence) });
+                unsignedAttributes.Add(new Asn1Encodable[] { new DerSequence(timeStampAttribute) });
 
-                AttributeTable attributeTable = new AttributeTable(encodableVector1);
+                AttributeTable attributeTable = new AttributeTable(unsignedAttributes);
 
                 SignerInformation signerInformationNew = SignerInformation.ReplaceUnsignedAttributes(signerInformation, attributeTable);
 
