@@ -277,8 +277,8 @@ namespace AppFirmaCYLARIA
 
             CmsSignedData signeddata = timeStampToken.ToCmsSignedData();
             SignerInformationStore signers = signeddata.GetSignerInfos();
-            SignerInformation signer1 = signers.GetSigners().Cast<SignerInformation>().First();
-            SignerID signerid = signer1.SignerID;
+            SignerInformation signer = signers.GetSigners().Cast<SignerInformation>().First();
+            SignerID signerid = signer.SignerID;
             IX509Store store = timeStampToken.GetCertificates("Collection");
             var matches = store.GetMatches(signerid);
             return matches.Cast<Org.BouncyCastle.X509.X509Certificate>().First();
@@ -299,8 +299,8 @@ namespace AppFirmaCYLARIA
                 TimeStampRequest timeStampRequest;
                 if (TimeStamping.UseNonce)
                 {
-                    BigInteger num = BigInteger.ValueOf(Environment.TickCount + DateTime.Now.Ticks);
-                    timeStampRequest = timeStampRequestGenerator.Generate(oidStr, imprint, num);
+                    BigInteger nonce = BigInteger.ValueOf(Environment.TickCount + DateTime.Now.Ticks);
+                    timeStampRequest = timeStampRequestGenerator.Generate(oidStr, imprint, nonce);
                 }
                 else
                 {
