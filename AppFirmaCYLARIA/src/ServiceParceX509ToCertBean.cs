@@ -23,16 +23,16 @@ namespace AppFirmaCYLARIA
             //------ Subject del certificado
             string sujeto = cert.Subject.ToString();
             string[] elementosSujeto = sujeto.Split(',');
-            string nombreEmisor = null;
+            string nombreSujeto = null;
             // The first component that contains "CN=" anywhere is used, not only one that starts
             // with it. If none matches, the simple name and then a fixed text are used instead.
-            nombreEmisor = buscaYReemplaza(elementosSujeto, "CN=", "");
-            if (string.IsNullOrEmpty(nombreEmisor))
+            nombreSujeto = buscaYReemplaza(elementosSujeto, "CN=", "");
+            if (string.IsNullOrEmpty(nombreSujeto))
             {
-                nombreEmisor = cert.GetNameInfo(X509NameType.SimpleName, false);
-                if (string.IsNullOrEmpty(nombreEmisor))
+                nombreSujeto = cert.GetNameInfo(X509NameType.SimpleName, false);
+                if (string.IsNullOrEmpty(nombreSujeto))
                 {
-                    nombreEmisor = "CN no encontrado.";
+                    nombreSujeto = "CN no encontrado.";
                 }
             }
             //------ Emisor
@@ -43,7 +43,7 @@ namespace AppFirmaCYLARIA
             certBean.issuer = buscaYReemplaza(arrayEmisor, "CN=", "");
             //------ Asigno valores Sujeto, Emisor y fecha
 
-            certBean.CN = nombreEmisor;
+            certBean.CN = nombreSujeto;
             certBean.notBefore = serviceTime.getTimeSignedPdfUTCDate(cert.NotBefore);
             certBean.notAfter = serviceTime.getTimeSignedPdfUTCDate(cert.NotAfter);
             return certBean;
