@@ -503,19 +503,19 @@ namespace AppFirmaCYLARIA
             iTextSharp.text.Rectangle sizeActual = objReader.GetPageSizeWithRotation(paginaActual);
             int psizeActual_Width = (int)sizeActual.Width;
 
-            // GetPageSizeWithRotation2 returns a rotation in degrees; the code reduces it to 0–359
+            // GetPageRotation returns a rotation in degrees; the code reduces it to 0–359
             // before use.
-            int rotacionPaginaActual = objReader.GetPageSizeWithRotation2(paginaActual);
+            int rotacionPaginaActual = objReader.GetPageRotation(paginaActual);
 
             iTextSharp.text.Rectangle sizePaginaRefAltura = objReader.GetPageSizeWithRotation(paginaRefenciaAlturaVB);
 
-            int rotacionPaginaRefenciaAlturaVB = objReader.GetPageSizeWithRotation2(paginaRefenciaAlturaVB);
+            int rotacionPaginaRefenciaAlturaVB = objReader.GetPageRotation(paginaRefenciaAlturaVB);
 
             iTextSharp.text.Rectangle sizePaginaFirmaUltimoVB = objReader.GetPageSizeWithRotation(paginaUltimoVB);
             int psizePaginaFirmaUltimoVB_Width = (int)sizePaginaFirmaUltimoVB.Width;
             int psizePaginaFirmaUltimoVB_Height = (int)sizePaginaFirmaUltimoVB.Height;
 
-            int rotacionPaginaFirmaUltimoVB = objReader.GetPageSizeWithRotation2(paginaUltimoVB);
+            int rotacionPaginaFirmaUltimoVB = objReader.GetPageRotation(paginaUltimoVB);
 
 
 

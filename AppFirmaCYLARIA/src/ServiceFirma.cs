@@ -516,7 +516,7 @@ namespace AppFirmaCYLARIA
                 int heightPagina = (int)sizePagina.Height;
 
 
-                int rotacionElegida = pdfReader.GetPageSizeWithRotation2(pageNumberElegida);
+                int rotacionElegida = pdfReader.GetPageRotation(pageNumberElegida);
 
                 log.SetMensajeLog("rotacionElegida: " + rotacionElegida, false);
 
@@ -547,7 +547,7 @@ namespace AppFirmaCYLARIA
                     int width = (int)size.Width;
                     int height = (int)size.Height;
 
-                    int rotacionDimension = pdfReader.GetPageSizeWithRotation2(i + 1);
+                    int rotacionDimension = pdfReader.GetPageRotation(i + 1);
 
                     log.SetMensajeLog("rotacionDimension: " + rotacionDimension, false);
 
@@ -984,7 +984,7 @@ namespace AppFirmaCYLARIA
                 int widthPagina = (int)sizePagina.Width;
                 int heightPagina = (int)sizePagina.Height;
 
-                int rotacionElegida = pdfReader.GetPageSizeWithRotation2(pageNumberElegida);
+                int rotacionElegida = pdfReader.GetPageRotation(pageNumberElegida);
 
                 log.SetMensajeLog("rotacionElegida: " + rotacionElegida, false);
 
@@ -1016,7 +1016,7 @@ namespace AppFirmaCYLARIA
                     int width = (int)size.Width;
                     int height = (int)size.Height;
 
-                    int rotacionDimension = pdfReader.GetPageSizeWithRotation2(i + 1);
+                    int rotacionDimension = pdfReader.GetPageRotation(i + 1);
                     log.SetMensajeLog("rotacionDimension: " + rotacionDimension, false);
 
                     if (datosBean.Visible == true)

@@ -43,7 +43,7 @@ namespace AppFirmaCYLARIA
             //obtiene la rotación de la página pasada por parámetro
             objDimension.altoPagina = (int)modelTamaño.Height;
             objDimension.anchoPagina = (int)modelTamaño.Width;
-            objDimension.rotacionPagina = objReader.GetPageSizeWithRotation2(pagina);
+            objDimension.rotacionPagina = objReader.GetPageRotation(pagina);
             return objDimension;
         }
 

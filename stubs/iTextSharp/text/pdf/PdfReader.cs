@@ -1,5 +1,5 @@
 // Stands in for the customised iTextSharp's PdfReader and AcroFields (with the fork's
-// GetPageSizeWithRotation2, ArrayList signature names, Hashtable fields, PdfPKCS7 with Cargo):
+// ArrayList signature names, Hashtable fields, PdfPKCS7 with Cargo):
 // wraps iTextSharp.LGPLv2.Core's.
 extern alias lgpl;
 using System.Collections;
@@ -33,7 +33,7 @@ namespace iTextSharp.text.pdf
         public Rectangle GetPageSizeWithRotation(int index) => new Rectangle(R.GetPageSizeWithRotation(index));
 
         /// <summary>The page's /Rotate in degrees (0, 90, 180 or 270).</summary>
-        public int GetPageSizeWithRotation2(int index) => R.GetPageRotation(index);
+        public int GetPageRotation(int index) => R.GetPageRotation(index);
 
         public void Close() => R.Close();
     }
